@@ -97,6 +97,42 @@ namespace Quanonor.PocketPC.Gps.Nmea
 			CreateFile();
 		}
 
+		/// <summary>
+		/// Lists the serial ports of the device, as names such as "COM4:". The device list comes
+		/// from EnumDevices as a UTF-16 multi-string, read again into a larger buffer while it
+		/// does not fit.
+		/// </summary>
+		public static unsafe string[] GetAvailableComPorts()
+		{
+			byte[] buffer = new byte[256];
+			int length;
+			uint ret;
+
+			do
+			{
+				length = buffer.Length;
+				fixed (byte * ptr = &buffer[0])
+				{
+					ret = Window.EnumDevices(ptr, &length);
+				}
+				if (ret == Window.ERROR_MORE_DATA || ret == Window.ERROR_INSUFFICIENT_BUFFER)
+					buffer = new byte[Math.Max(length, buffer.Length * 2)];
+			} while (ret == Window.ERROR_MORE_DATA || ret == Window.ERROR_INSUFFICIENT_BUFFER);
+
+			if (ret == Window.ERROR_NO_MORE_DEVICES)
+				return new string[0];
+			if (ret != Window.ERROR_SUCCESS)
+				throw new System.ComponentModel.Win32Exception((int) ret);
+
+			System.Collections.ArrayList ports = new System.Collections.ArrayList();
+			foreach (string name in System.Text.Encoding.Unicode.GetString(buffer, 0, length).Split('\0'))
+			{
+				if (name.StartsWith("COM"))
+					ports.Add(name);
+			}
+			return (string[]) ports.ToArray(typeof(string));
+		}
+
 		public string ComPort
 		{
 			get

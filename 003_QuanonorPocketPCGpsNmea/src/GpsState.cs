@@ -249,8 +249,9 @@ namespace Quanonor.PocketPC.Gps.Nmea
 			
 			BeginModify();
 			
-			// GGA carries no date, so today's date is used for the day part.
-			trueutctime = DateTime.Today;
+			// GGA carries no date, so, as for GLL, the date is kept from the previous UtcTime, or
+			// taken from today's UTC date when none is set.
+			trueutctime = (UtcTime == DateTime.MinValue) ? DateTime.Now.ToUniversalTime().Date : UtcTime.Date;
 			newUtcHour = int.Parse(tokens[1].Substring(0, 2), Settings.Default.PureIntegerStyle, CultureInfo.InvariantCulture);
 			newUtcMinute = int.Parse(tokens[1].Substring(2, 2), Settings.Default.PureIntegerStyle, CultureInfo.InvariantCulture);
 			newUtcOffset = TimeSpan.FromSeconds(float.Parse(tokens[1].Substring(4), Settings.Default.PureFloatStyle, CultureInfo.InvariantCulture));
@@ -345,6 +346,16 @@ namespace Quanonor.PocketPC.Gps.Nmea
 		}
 
 		#endregion
+
+		/// <summary>
+		/// A new state has no fix yet: no time, and Invalid until a sentence reports a status.
+		/// </summary>
+		public GpsState()
+		{
+			_satellitesInViewSyncObject = new object();
+			_utcTime = DateTime.MinValue;
+			_status = Status.Invalid;
+		}
 
 		#region Clone Support
 
