@@ -31,6 +31,14 @@ namespace WifiGraph.Tests
             Environment.SetEnvironmentVariable("WIFIGRAPH_COM" + port, path);
         }
 
+        /// <summary>Writes the stand-in's adapter file and points WIFIGRAPH_ADAPTER at it.</summary>
+        public string Adapter(params string[] accessPoints)
+        {
+            string path = File("adapter.txt", "driver TIACXWLN1\ndescription TI ACX111 Wireless LAN\n" + string.Join("\n", accessPoints) + "\n");
+            Environment.SetEnvironmentVariable("WIFIGRAPH_ADAPTER", path);
+            return path;
+        }
+
         public void Dispose()
         {
             for (int port = 0; port < 10; port++)

@@ -1,20 +1,21 @@
 namespace Quanonor.PocketPC.Wireless.Ndis80211 {
     /// <summary>
-    /// Values are list positions, not rates, and are not in speed order, so comparing values does
-    /// not compare speeds.
+    /// One bit per rate, so a network's supported rates combine into one value. The bits are not
+    /// in speed order, so comparing values does not compare speeds.
     /// </summary>
+    [System.Flags]
     public enum DataRate {
-        DataRate54Mbps = 0,
-        DataRate48Mbps = 1,
-        DataRate36Mbps = 2,
-        DataRate24Mbps = 3,
-        DataRate18Mbps = 4,
-        DataRate12Mbps = 5,
-        DataRate9Mbps = 6,
-        DataRate6Mbps = 7,
-        DataRate11Mbps = 8,
-        DataRate5dot5Mbps = 9,
-        DataRate2Mbps = 10,
-        DataRate1Mbps = 11,
+        DataRate54Mbps = 1 << 0,
+        DataRate48Mbps = 1 << 1,
+        DataRate36Mbps = 1 << 2,
+        DataRate24Mbps = 1 << 3,
+        DataRate18Mbps = 1 << 4,
+        DataRate12Mbps = 1 << 5,
+        DataRate9Mbps = 1 << 6,
+        DataRate6Mbps = 1 << 7,
+        DataRate11Mbps = 1 << 8,
+        DataRate5dot5Mbps = 1 << 9,
+        DataRate2Mbps = 1 << 10,
+        DataRate1Mbps = 1 << 11,
     }
 }

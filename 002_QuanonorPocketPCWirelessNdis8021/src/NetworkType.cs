@@ -5,7 +5,7 @@ namespace Quanonor.PocketPC.Wireless.Ndis80211 {
     public enum NetworkType {
         FrequencyHopping = 0,
         DirectSequencing = 1,
-        Ofdm24Ghz = 2,
-        Ofdm5Ghz = 3
+        Ofdm24Ghz = 3,
+        Ofdm5Ghz = 2
     }
 }

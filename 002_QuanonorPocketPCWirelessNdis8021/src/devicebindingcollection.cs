@@ -25,10 +25,11 @@ namespace Quanonor.PocketPC.Wireless.Ndis80211
 			((ICollection)this).CopyTo(array, index);
 		}
 
-		// Explicitly implement the CollectionBase.CopyTo method.
+		// Explicitly implement the CollectionBase.CopyTo method. List is this collection, so the
+		// copy comes from InnerList.
 		void ICollection.CopyTo( System.Array array, int index ) 
 		{
-			List.CopyTo(array, index);
+			InnerList.CopyTo(array, index);
 		}
 
 		public int IndexOf(DeviceBinding binding ) 

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using Quanonor.PocketPC.Gps.Nmea;
 using Quanonor.PocketPC.TheLibrary.Threading;
 
 namespace Quanonor.PocketPC.Wireless.Ndis80211.Estimation
