@@ -511,8 +511,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex
 		#region Disposal helper methods & fields
 
 		/// <summary>
-		/// One shared instance is returned for every empty string, so callers must not dispose what
-		/// DrawStringAsBitmap gives back for empty input.
+		/// A 1x1 cyan bitmap, the same as DrawStringAsBitmap gives for an empty string.
 		/// </summary>
 		public static readonly Bitmap EmptyBitmap = CreateEmptyBitmap();
 
@@ -618,8 +617,9 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex
 
 		public static Bitmap DrawStringAsBitmap(string message, FontStyle style, Color color)
 		{
+			// Each empty string gets its own bitmap, since callers dispose what they are given.
 			if (message.Length == 0)
-				return EmptyBitmap;
+				return CreateEmptyBitmap();
 			SizeF stringSize = MeasureString(message, style);
 			Bitmap bitmap = new Bitmap((int)Math.Ceiling(stringSize.Width), (int)Math.Ceiling(stringSize.Height));
 			using (Graphics g = Graphics.FromImage(bitmap))

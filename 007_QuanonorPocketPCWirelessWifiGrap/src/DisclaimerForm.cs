@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 using Quanonor.PocketPC.TheLibrary.Screen;
+using ScreenOrientation = Quanonor.PocketPC.TheLibrary.Screen.ScreenOrientation;
 
 namespace Quanonor.PocketPC.Wireless.WifiGraph
 {
@@ -127,22 +128,22 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
 			// designer's QVGA bounds if none ran.
 			switch (OrientationAware.GetOrientation())
 			{
-				case ScreenOrientation.Qvga_Portrait:
+				case ScreenOrientation.QvgaPortrait:
 					LayoutComponentForQvgaPortrait();
 					break;
-				case ScreenOrientation.Qvga_Landscape:
+				case ScreenOrientation.QvgaLandscape:
 					LayoutComponentForQvgaLandscape();
 					break;
-				case ScreenOrientation.Qvga_Square:
+				case ScreenOrientation.QvgaSquare:
 					LayoutComponentForQvgaSquare();
 					break;
-				case ScreenOrientation.Vga_Portrait:
+				case ScreenOrientation.VgaPortrait:
 					LayoutComponentForVgaPortrait();
 					break;
-				case ScreenOrientation.Vga_Landscape:
+				case ScreenOrientation.VgaLandscape:
 					LayoutComponentForVgaLandscape();
 					break;
-				case ScreenOrientation.Vga_Square:
+				case ScreenOrientation.VgaSquare:
 					LayoutComponentForVgaSquare();
 					break;
 			}

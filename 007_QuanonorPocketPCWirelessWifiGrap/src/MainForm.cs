@@ -589,7 +589,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
 		private static string iPAQGetModelID()
 		{
 			// The buffer holds 20 UTF-16 characters, 40 bytes, for the model ID.
-			using (LocalHandle buffer = new LocalHandle(AllocFlags.LMEM_FIXED, 20*2))
+			using (LocalHandle buffer = new LocalHandle(AllocFlags.Fixed, 20*2))
 			{
 				if (!_iPAQGetModelID(buffer.Pointer))
 					throw Win32Error.CreateNativeException();

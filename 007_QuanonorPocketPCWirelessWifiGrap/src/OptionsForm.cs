@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using Quanonor.PocketPC.Drawing.GraphicsUI;
 using Quanonor.PocketPC.TheLibrary;
 using Quanonor.PocketPC.TheLibrary.Screen;
+using ScreenOrientation = Quanonor.PocketPC.TheLibrary.Screen.ScreenOrientation;
 using Quanonor.PocketPC.TheLibrary.Windows.Forms;
 using Quanonor.PocketPC.Wireless.WifiGraph.Data;
 using Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Data;
@@ -595,7 +596,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
                 }
 
                 // Draw text image
-                using (Bitmap textBitmap = new Bitmap((int)Math.Ceiling(textImageSize.Width), (int)Math.Ceiling(textImageSize.Height)))
+                // The bitmap lives on in the credit drawable, which draws it while the tab shows.
+                Bitmap textBitmap = new Bitmap((int)Math.Ceiling(textImageSize.Width), (int)Math.Ceiling(textImageSize.Height));
                 {
                     int textYCoord = 0;
                     using (Graphics textGraphics = Graphics.FromImage(textBitmap))
@@ -835,7 +837,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
             if (SelectedFeederTreeNode != null)
             {
                 bool isContained;
-                string qualifiedName = Helper.CreateQualifiedName(SelectedFeederTreeNode.FeederType);
+                string qualifiedName = Data.Helper.CreateQualifiedName(SelectedFeederTreeNode.FeederType);
                 isContained = Settings.Default.PluginsSettings.AutoStartSettings.PluginsQualifiedName.Contains(qualifiedName);
                 if (autoStartCheckBox.Checked && !isContained)
                 {
@@ -857,7 +859,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
             {
                 // Setting Checked here raises CheckStateChanged; the handler then finds the list
                 // already matching and changes nothing.
-                autoStartCheckBox.Checked = Settings.Default.PluginsSettings.AutoStartSettings.PluginsQualifiedName.Contains(Helper.CreateQualifiedName(SelectedFeederTreeNode.FeederType));
+                autoStartCheckBox.Checked = Settings.Default.PluginsSettings.AutoStartSettings.PluginsQualifiedName.Contains(Data.Helper.CreateQualifiedName(SelectedFeederTreeNode.FeederType));
                 autoStartCheckBox.Enabled = true;
             }
             else
@@ -993,7 +995,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
             {
                 MessageBox.Show
                 (
-                    string.Format("Failed to start TCP server at port {0}\r\nDetails:\r\n{1}", Aggregator.TcpServer.PortNumber, ex.Message),
+                    string.Format("Failed to start TCP server at port {0}\r\nDetails:\r\n{1}", Settings.Default.PluginsSettings.TcpSettings.PortNumber, ex.Message),
                     "Error",
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Exclamation,
@@ -1091,6 +1093,11 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
                 foreach (Type dataEntryType in Visualizer.GetRegisteredDataEntryTypes())
                 {
                     IVisualizer visualizerPlugIn = Visualizer.GetVisualizer(dataEntryType);
+                    // Entry types that no visualizer takes, such as the GPS ones, have no row.
+                    if (visualizerPlugIn == null)
+                    {
+                        continue;
+                    }
                     ArrayList dataEntryList;
                     if (visualizer2DataEntryMap.ContainsKey(visualizerPlugIn))
                     {

@@ -181,7 +181,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
 		{
 			// The directory is created first because XmlTextWriter fails when the folder does not
 			// exist.
-			Helper.CreateDirectoryRecursive(new FileInfo(this.FileName).Directory);
+			TheLibrary.IO.Helper.CreateDirectoryRecursive(new FileInfo(this.FileName).Directory);
 
 			XmlTextWriter writer = null;
 			Version version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;

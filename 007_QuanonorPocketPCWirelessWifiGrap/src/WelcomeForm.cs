@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using Quanonor.PocketPC.TheLibrary.Screen;
+using ScreenOrientation = Quanonor.PocketPC.TheLibrary.Screen.ScreenOrientation;
 
 namespace Quanonor.PocketPC.Wireless.WifiGraph
 {

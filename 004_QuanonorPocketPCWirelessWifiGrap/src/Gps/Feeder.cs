@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 
-using Quanonor.PocketPC.Data.DataView;
 using Quanonor.PocketPC.Drawing.GraphicsUI;
 using Quanonor.PocketPC.Gps.Nmea;
 using Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Data;

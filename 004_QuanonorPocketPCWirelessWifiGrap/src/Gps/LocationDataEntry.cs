@@ -27,7 +27,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.Gps
         
         /// <summary>
         /// Takes a snapshot of the fix. It counts as valid only when the receiver status is
-        /// ActiveReceiver; any other status is stored as not valid.
+        /// Valid; any other status is stored as not valid.
         /// </summary>
         internal LocationDataEntry(GpsState state)
         {
@@ -36,7 +36,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.Gps
             _altitude = state.Altitude;
             _speed = state.Speed;
             _heading = state.Heading;
-            _isValid = state.Status == Status.ActiveReceiver;
+            _isValid = state.Status == Status.Valid;
         }
 
 

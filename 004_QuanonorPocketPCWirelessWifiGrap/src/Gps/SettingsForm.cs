@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using Quanonor.PocketPC.TheLibrary;
 using Quanonor.PocketPC.TheLibrary.Screen;
+using ScreenOrientation = Quanonor.PocketPC.TheLibrary.Screen.ScreenOrientation;
 using Quanonor.PocketPC.TheLibrary.Windows.Forms;
 using Quanonor.PocketPC.Gps.Nmea;
 

@@ -6,6 +6,8 @@ using System.Threading;
 using Quanonor.PocketPC.Drawing.GraphicsUI;
 using Quanonor.PocketPC.TheLibrary;
 using Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Data;
+using DataReceivedEventArgs = Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Data.DataReceivedEventArgs;
+using DataReceivedEventHandler = Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Data.DataReceivedEventHandler;
 
 namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.Ipaq
 {

@@ -41,7 +41,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.Ipaq
 		internal static string iPAQGetModelID()
 		{
 			using(TheLibrary.Memory.LocalHandle handle = new TheLibrary.Memory.LocalHandle(
-				TheLibrary.Memory.AllocFlags.LMEM_FIXED, 
+				TheLibrary.Memory.AllocFlags.Fixed, 
 				40))
 			{
 				if(!Window.iPAQGetModelID(handle.Pointer))

@@ -456,7 +456,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Data
 
         private void StartLogging()
         {
-            Waveform.PlaySound(@"\Windows\infbeg.wav", IntPtr.Zero, Waveform.Sound.Async | Waveform.Sound.NoWait | Waveform.Sound.FileName);
+            Waveform.PlaySound(@"\Windows\infbeg.wav", IntPtr.Zero, Waveform.Sound.Async | Waveform.Sound.NoWait | Waveform.Sound.Filename);
             NumOfDataTaken = 0;
             _recorder = new LogRecorder(this.LogFileName);
         }
@@ -465,7 +465,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Data
         {
             _recorder.Close();
             _recorder = null;
-            Waveform.PlaySound(@"\Windows\infend.wav", IntPtr.Zero, Waveform.Sound.Async | Waveform.Sound.NoWait | Waveform.Sound.FileName);
+            Waveform.PlaySound(@"\Windows\infend.wav", IntPtr.Zero, Waveform.Sound.Async | Waveform.Sound.NoWait | Waveform.Sound.Filename);
         }
 
         private void Feeder_DataReceived(object sender, DataReceivedEventArgs e)

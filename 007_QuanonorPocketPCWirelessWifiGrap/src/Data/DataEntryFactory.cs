@@ -1,6 +1,5 @@
 using System;
 using Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Data;
-using Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Graph;
 using System.Xml;
 using System.Reflection;
 using System.Collections;

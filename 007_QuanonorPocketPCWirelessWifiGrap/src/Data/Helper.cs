@@ -54,9 +54,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Data
 			// the DLLs.
 			assemblies.Add(Assembly.GetCallingAssembly());
 
-			// CodeBase is used as the path to locate the directory that is searched for plugin
-			// DLLs.
-			FileInfo baseFileInfo = new FileInfo(Assembly.GetCallingAssembly().GetName().CodeBase);
+			// The assembly's location gives the directory that is searched for plugin DLLs.
+			FileInfo baseFileInfo = new FileInfo(Assembly.GetCallingAssembly().Location);
 			foreach (FileInfo fileInfo in baseFileInfo.Directory.GetFiles("*.dll"))
 			{
 				try

@@ -28,7 +28,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Visual
 			// The calling assembly comes first, ahead of any DLLs found in its folder.
 			asms.Add(Assembly.GetCallingAssembly());
 
-			FileInfo fi = new FileInfo(Assembly.GetCallingAssembly().GetName().CodeBase);
+			FileInfo fi = new FileInfo(Assembly.GetCallingAssembly().Location);
 
 			foreach (FileInfo f in fi.Directory.GetFiles("*.dll"))
 			{

@@ -31,55 +31,51 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Data
       _rssi = baseBss.Rssi;
       _ssid = baseBss.Ssid;
 
-      // The flag checks run in a fixed order, so if several mode bits are set only the first match
-      // is kept: Adhoc, then Automatic, then Infrastructure. If none match, the field keeps its
-      // default.
-      if ((baseBss.InfrastructureMode & Ndis80211.InfrastructureMode.Adhoc) != 0)
-        _infrastructureMode = InfrastructureMode.Adhoc;
-      else if ((baseBss.InfrastructureMode & Ndis80211.InfrastructureMode.Automatic) != 0)
-        _infrastructureMode = InfrastructureMode.Automatic;
-      else if ((baseBss.InfrastructureMode & Ndis80211.InfrastructureMode.Infrastructure) != 0)
+      // The mode and the network type are single values, each matched to the plugin's member of
+      // the same meaning. If none match, the field keeps its default.
+      if (baseBss.InfrastructureMode == Ndis80211.InfrastructureMode.Ibss)
+        _infrastructureMode = InfrastructureMode.Ibss;
+      else if (baseBss.InfrastructureMode == Ndis80211.InfrastructureMode.AutoUnknown)
+        _infrastructureMode = InfrastructureMode.AutoUnknown;
+      else if (baseBss.InfrastructureMode == Ndis80211.InfrastructureMode.Infrastructure)
         _infrastructureMode = InfrastructureMode.Infrastructure;
 
-      // As with the mode, only the first matching network type is kept: Fhss, then Dsss, Ofdm5,
-      // Ofdm24. If none match, the default stays.
-      if ((baseBss.NetworkType & Ndis80211.NetworkType.Fhss) != 0)
-        _networkType = NetworkType.Fhss;
-      else if ((baseBss.NetworkType & Ndis80211.NetworkType.Dsss) != 0)
-        _networkType = NetworkType.Dsss;
-      else if ((baseBss.NetworkType & Ndis80211.NetworkType.Ofdm5) != 0)
-        _networkType = NetworkType.Ofdm5;
-      else if ((baseBss.NetworkType & Ndis80211.NetworkType.Ofdm24) != 0)
-        _networkType = NetworkType.Ofdm24;
+      if (baseBss.NetworkType == Ndis80211.NetworkType.FrequencyHopping)
+        _networkType = NetworkType.FrequencyHopping;
+      else if (baseBss.NetworkType == Ndis80211.NetworkType.DirectSequencing)
+        _networkType = NetworkType.DirectSequencing;
+      else if (baseBss.NetworkType == Ndis80211.NetworkType.Ofdm5Ghz)
+        _networkType = NetworkType.Ofdm5Ghz;
+      else if (baseBss.NetworkType == Ndis80211.NetworkType.Ofdm24Ghz)
+        _networkType = NetworkType.Ofdm24Ghz;
 
       DataRate supportedRates = 0;
-      // Because of the else-if chain, only one rate flag is copied, the first set one in this
-      // order. Example: if the source has 1, 2, 5.5 and 11 Mbps set, the result holds only 11
-      // Mbps. Reading XML back can give more flags, since every DataRate element is ORed in.
-      if ((baseBss.SupportedRates & Ndis80211.DataRate.Rate24Mbps) != 0)
-        supportedRates |= DataRate.Rate24Mbps;
-      else if ((baseBss.SupportedRates & Ndis80211.DataRate.Rate11Mbps) != 0)
-        supportedRates |= DataRate.Rate11Mbps;
-      else if ((baseBss.SupportedRates & Ndis80211.DataRate.Rate9Mbps) != 0)
-        supportedRates |= DataRate.Rate9Mbps;
-      else if ((baseBss.SupportedRates & Ndis80211.DataRate.Rate54Mbps) != 0)
-        supportedRates |= DataRate.Rate54Mbps;
-      else if ((baseBss.SupportedRates & Ndis80211.DataRate.Rate6Mbps) != 0)
-        supportedRates |= DataRate.Rate6Mbps;
-      else if ((baseBss.SupportedRates & Ndis80211.DataRate.Rate48Mbps) != 0)
-        supportedRates |= DataRate.Rate48Mbps;
-      else if ((baseBss.SupportedRates & Ndis80211.DataRate.Rate5_5Mbps) != 0)
-        supportedRates |= DataRate.Rate5_5Mbps;
-      else if ((baseBss.SupportedRates & Ndis80211.DataRate.Rate2Mbps) != 0)
-        supportedRates |= DataRate.Rate2Mbps;
-      else if ((baseBss.SupportedRates & Ndis80211.DataRate.Rate1Mbps) != 0)
-        supportedRates |= DataRate.Rate1Mbps;
-      else if ((baseBss.SupportedRates & Ndis80211.DataRate.Rate36Mbps) != 0)
-        supportedRates |= DataRate.Rate36Mbps;
-      else if ((baseBss.SupportedRates & Ndis80211.DataRate.Rate18Mbps) != 0)
-        supportedRates |= DataRate.Rate18Mbps;
-      else if ((baseBss.SupportedRates & Ndis80211.DataRate.Rate12Mbps) != 0)
-        supportedRates |= DataRate.Rate12Mbps;
+      // Every rate flag of the source is copied, as reading the XML back ORs in every DataRate
+      // element.
+      if ((baseBss.SupportedRates & Ndis80211.DataRate.DataRate24Mbps) != 0)
+        supportedRates |= DataRate.DataRate24Mbps;
+      if ((baseBss.SupportedRates & Ndis80211.DataRate.DataRate11Mbps) != 0)
+        supportedRates |= DataRate.DataRate11Mbps;
+      if ((baseBss.SupportedRates & Ndis80211.DataRate.DataRate9Mbps) != 0)
+        supportedRates |= DataRate.DataRate9Mbps;
+      if ((baseBss.SupportedRates & Ndis80211.DataRate.DataRate54Mbps) != 0)
+        supportedRates |= DataRate.DataRate54Mbps;
+      if ((baseBss.SupportedRates & Ndis80211.DataRate.DataRate6Mbps) != 0)
+        supportedRates |= DataRate.DataRate6Mbps;
+      if ((baseBss.SupportedRates & Ndis80211.DataRate.DataRate48Mbps) != 0)
+        supportedRates |= DataRate.DataRate48Mbps;
+      if ((baseBss.SupportedRates & Ndis80211.DataRate.DataRate5dot5Mbps) != 0)
+        supportedRates |= DataRate.DataRate5dot5Mbps;
+      if ((baseBss.SupportedRates & Ndis80211.DataRate.DataRate2Mbps) != 0)
+        supportedRates |= DataRate.DataRate2Mbps;
+      if ((baseBss.SupportedRates & Ndis80211.DataRate.DataRate1Mbps) != 0)
+        supportedRates |= DataRate.DataRate1Mbps;
+      if ((baseBss.SupportedRates & Ndis80211.DataRate.DataRate36Mbps) != 0)
+        supportedRates |= DataRate.DataRate36Mbps;
+      if ((baseBss.SupportedRates & Ndis80211.DataRate.DataRate18Mbps) != 0)
+        supportedRates |= DataRate.DataRate18Mbps;
+      if ((baseBss.SupportedRates & Ndis80211.DataRate.DataRate12Mbps) != 0)
+        supportedRates |= DataRate.DataRate12Mbps;
       _supportedRates = supportedRates;
 
       // The array reference is shared, not copied, so later changes to the source array show
@@ -207,24 +203,24 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Data
               string mode = reader.ReadElementString("InfrastructureMode");
               // Text that names no known mode leaves the field at its default and raises no error.
               // The same holds for NetworkType and DataRate.
-              if (mode.Equals(InfrastructureMode.Adhoc.ToString()))
-                _infrastructureMode = InfrastructureMode.Adhoc;
-              else if (mode.Equals(InfrastructureMode.Automatic.ToString()))
-                _infrastructureMode = InfrastructureMode.Automatic;
+              if (mode.Equals(InfrastructureMode.Ibss.ToString()))
+                _infrastructureMode = InfrastructureMode.Ibss;
+              else if (mode.Equals(InfrastructureMode.AutoUnknown.ToString()))
+                _infrastructureMode = InfrastructureMode.AutoUnknown;
               else if (mode.Equals(InfrastructureMode.Infrastructure.ToString()))
                 _infrastructureMode = InfrastructureMode.Infrastructure;
             }
             else if (reader.Name.Equals("NetworkType"))
             {
               string type = reader.ReadElementString("NetworkType");
-              if (type.Equals(NetworkType.Fhss.ToString()))
-                _networkType = NetworkType.Fhss;
-              else if (type.Equals(NetworkType.Dsss.ToString()))
-                _networkType = NetworkType.Dsss;
-              else if (type.Equals(NetworkType.Ofdm5.ToString()))
-                _networkType = NetworkType.Ofdm5;
-              else if (type.Equals(NetworkType.Ofdm24.ToString()))
-                _networkType = NetworkType.Ofdm24;
+              if (type.Equals(NetworkType.FrequencyHopping.ToString()))
+                _networkType = NetworkType.FrequencyHopping;
+              else if (type.Equals(NetworkType.DirectSequencing.ToString()))
+                _networkType = NetworkType.DirectSequencing;
+              else if (type.Equals(NetworkType.Ofdm5Ghz.ToString()))
+                _networkType = NetworkType.Ofdm5Ghz;
+              else if (type.Equals(NetworkType.Ofdm24Ghz.ToString()))
+                _networkType = NetworkType.Ofdm24Ghz;
             }
             else if (reader.Name.Equals("Privacy"))
               _privacy = !reader.ReadElementString("Privacy").Equals("0");
@@ -250,30 +246,30 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Data
                     if (reader.Name.Equals("DataRate"))
                     {
                       string rate = reader.ReadElementString("DataRate");
-                      if (rate.Equals(DataRate.Rate24Mbps.ToString()))
-                        _supportedRates |= DataRate.Rate24Mbps;
-                      else if (rate.Equals(DataRate.Rate11Mbps.ToString()))
-                        _supportedRates |= DataRate.Rate11Mbps;
-                      else if (rate.Equals(DataRate.Rate9Mbps.ToString()))
-                        _supportedRates |= DataRate.Rate9Mbps;
-                      else if (rate.Equals(DataRate.Rate54Mbps.ToString()))
-                        _supportedRates |= DataRate.Rate54Mbps;
-                      else if (rate.Equals(DataRate.Rate6Mbps.ToString()))
-                        _supportedRates |= DataRate.Rate6Mbps;
-                      else if (rate.Equals(DataRate.Rate48Mbps.ToString()))
-                        _supportedRates |= DataRate.Rate48Mbps;
-                      else if (rate.Equals(DataRate.Rate5_5Mbps.ToString()))
-                        _supportedRates |= DataRate.Rate5_5Mbps;
-                      else if (rate.Equals(DataRate.Rate2Mbps.ToString()))
-                        _supportedRates |= DataRate.Rate2Mbps;
-                      else if (rate.Equals(DataRate.Rate1Mbps.ToString()))
-                        _supportedRates |= DataRate.Rate1Mbps;
-                      else if (rate.Equals(DataRate.Rate36Mbps.ToString()))
-                        _supportedRates |= DataRate.Rate36Mbps;
-                      else if (rate.Equals(DataRate.Rate18Mbps.ToString()))
-                        _supportedRates |= DataRate.Rate18Mbps;
-                      else if (rate.Equals(DataRate.Rate12Mbps.ToString()))
-                        _supportedRates |= DataRate.Rate12Mbps;
+                      if (rate.Equals(DataRate.DataRate24Mbps.ToString()))
+                        _supportedRates |= DataRate.DataRate24Mbps;
+                      else if (rate.Equals(DataRate.DataRate11Mbps.ToString()))
+                        _supportedRates |= DataRate.DataRate11Mbps;
+                      else if (rate.Equals(DataRate.DataRate9Mbps.ToString()))
+                        _supportedRates |= DataRate.DataRate9Mbps;
+                      else if (rate.Equals(DataRate.DataRate54Mbps.ToString()))
+                        _supportedRates |= DataRate.DataRate54Mbps;
+                      else if (rate.Equals(DataRate.DataRate6Mbps.ToString()))
+                        _supportedRates |= DataRate.DataRate6Mbps;
+                      else if (rate.Equals(DataRate.DataRate48Mbps.ToString()))
+                        _supportedRates |= DataRate.DataRate48Mbps;
+                      else if (rate.Equals(DataRate.DataRate5dot5Mbps.ToString()))
+                        _supportedRates |= DataRate.DataRate5dot5Mbps;
+                      else if (rate.Equals(DataRate.DataRate2Mbps.ToString()))
+                        _supportedRates |= DataRate.DataRate2Mbps;
+                      else if (rate.Equals(DataRate.DataRate1Mbps.ToString()))
+                        _supportedRates |= DataRate.DataRate1Mbps;
+                      else if (rate.Equals(DataRate.DataRate36Mbps.ToString()))
+                        _supportedRates |= DataRate.DataRate36Mbps;
+                      else if (rate.Equals(DataRate.DataRate18Mbps.ToString()))
+                        _supportedRates |= DataRate.DataRate18Mbps;
+                      else if (rate.Equals(DataRate.DataRate12Mbps.ToString()))
+                        _supportedRates |= DataRate.DataRate12Mbps;
                     }
                     else
                       reader.Skip();
@@ -353,10 +349,10 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Data
       // Same order as the constructor's chain. Each set flag becomes its own DataRate element, and
       // the order has no meaning to the reader.
       DataRate[] rates = new DataRate[] {
-        DataRate.Rate24Mbps, DataRate.Rate11Mbps, DataRate.Rate9Mbps,
-        DataRate.Rate54Mbps, DataRate.Rate6Mbps, DataRate.Rate48Mbps,
-        DataRate.Rate5_5Mbps, DataRate.Rate2Mbps, DataRate.Rate1Mbps,
-        DataRate.Rate36Mbps, DataRate.Rate18Mbps, DataRate.Rate12Mbps };
+        DataRate.DataRate24Mbps, DataRate.DataRate11Mbps, DataRate.DataRate9Mbps,
+        DataRate.DataRate54Mbps, DataRate.DataRate6Mbps, DataRate.DataRate48Mbps,
+        DataRate.DataRate5dot5Mbps, DataRate.DataRate2Mbps, DataRate.DataRate1Mbps,
+        DataRate.DataRate36Mbps, DataRate.DataRate18Mbps, DataRate.DataRate12Mbps };
       foreach (DataRate rate in rates)
       {
         if ((this.SupportedRates & rate) != 0)

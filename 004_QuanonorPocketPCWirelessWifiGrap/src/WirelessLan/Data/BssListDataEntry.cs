@@ -62,11 +62,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Data
           {
             if (reader.Name.Equals("Bss"))
             {
+              // Bss(reader) stops after its end tag, on the next node.
               bsss.Add(new Bss(reader));
-              // Bss(reader) already stops after its end tag, so this extra Read skips the next
-              // node. Consecutive Bss elements with nothing between them could therefore lose an
-              // entry.
-              reader.Read();
             }
             else
               reader.Skip();

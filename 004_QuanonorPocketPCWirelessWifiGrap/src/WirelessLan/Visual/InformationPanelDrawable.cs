@@ -139,7 +139,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Visu
       // The ds_config member of the NDIS_802_11_CONFIGURATION structure specifies a frequency value in kHz.
       FrequencyDrawable.Text = string.Format(CultureInfo.InvariantCulture, "{0:F3} GHz", bss.Configuration.DsConfig / 1000000.0f);
 
-      AdHocDrawable.IsVisible = (bss.InfrastructureMode == InfrastructureMode.IbssAdhoc);
+      AdHocDrawable.IsVisible = (bss.InfrastructureMode == InfrastructureMode.Ibss);
       LockDrawable.IsVisible = bss.Privacy;
 
       // The Rssi member of the NDIS_WLAN_BSSID structure contains the relative measurement in dBm, a value of zero indicates the best
@@ -147,13 +147,13 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Visu
       RssiDrawable.Text = string.Format("{0} dBm", bss.Rssi);
       // Only the 802.11b rates are tested, from highest to lowest, so the first match is the
       // reported top rate.
-      if ((NDISSupportedRates.Mbps11 & bss.SupportedRates) != 0)
+      if ((DataRate.DataRate11Mbps & bss.SupportedRates) != 0)
         MaxDataRateDrawable.Text = "11Mbps";
-      else if ((NDISSupportedRates.Mbps5pt5 & bss.SupportedRates) != 0)
+      else if ((DataRate.DataRate5dot5Mbps & bss.SupportedRates) != 0)
         MaxDataRateDrawable.Text = "5.5Mbps";
-      else if ((NDISSupportedRates.Mbps2 & bss.SupportedRates) != 0)
+      else if ((DataRate.DataRate2Mbps & bss.SupportedRates) != 0)
         MaxDataRateDrawable.Text = "2Mbps";
-      else if ((NDISSupportedRates.Mbps1 & bss.SupportedRates) != 0)
+      else if ((DataRate.DataRate1Mbps & bss.SupportedRates) != 0)
         MaxDataRateDrawable.Text = "1Mbps";
       else
         MaxDataRateDrawable.Text = "0Mbps";

@@ -6,7 +6,6 @@ using System.Xml;
 
 using System.Drawing;
 
-using Window = Quanonor.GraphicsUI.Win32.Window;
 
 namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Visual
 {

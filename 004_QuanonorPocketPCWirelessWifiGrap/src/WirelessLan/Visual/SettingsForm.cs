@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using System.Drawing;
 
 using Quanonor.PocketPC.TheLibrary.Screen;
+using ScreenOrientation = Quanonor.PocketPC.TheLibrary.Screen.ScreenOrientation;
 
 namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Visual
 {
@@ -290,22 +291,22 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Visu
         {
             switch (OrientationAware.GetOrientation())
             {
-                case ScreenOrientation.Qvga_PortraitUp:
+                case ScreenOrientation.QvgaPortrait:
                     LayoutComponentForQvgaPortrait();
                     break;
-                case ScreenOrientation.Qvga_LandscapeLeft:
+                case ScreenOrientation.QvgaLandscape:
                     LayoutComponentForQvgaLandscape();
                     break;
-                case ScreenOrientation.Qvga_SquarePortrait:
+                case ScreenOrientation.QvgaSquare:
                     LayoutComponentForQvgaSquare();
                     break;
-                case ScreenOrientation.Vga_PortraitUp:
+                case ScreenOrientation.VgaPortrait:
                     LayoutComponentForVgaPortrait();
                     break;
-                case ScreenOrientation.Vga_LandscapeLeft:
+                case ScreenOrientation.VgaLandscape:
                     LayoutComponentForVgaLandscape();
                     break;
-                case ScreenOrientation.Vga_SquarePortrait:
+                case ScreenOrientation.VgaSquare:
                     LayoutComponentForVgaSquare();
                     break;
             }

@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
 using Quanonor.PocketPC.Drawing.GraphicsUI;
-using Quanonor.PocketPC.Threading;
 using Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Visual;
 using Quanonor.PocketPC.Wireless.WifiGraph.Plugins.WirelessLan;
 using Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Data;
@@ -147,10 +146,11 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Visu
 				Bss[] bssList = bssListEntry.GetBsss();
 				if(bssList != null)
 				{
-					// Playback is detected by the feeder's full type name. Renaming or moving that
-					// class silently turns playback data into live data.
+					// Playback is detected by the feeder's full type name, that of the program's log
+					// feeder. Renaming or moving that class silently turns playback data into live
+					// data.
 					bool isPlayback = 
-						feeder.GetType().FullName.Equals("Quanonor.PocketPC.Wireless.WifiGraph.Data.PlaybackFeeder");
+						feeder.GetType().FullName.Equals("Quanonor.PocketPC.Wireless.WifiGraph.Data.LogFeeder");
 
 					ProcessEstimationModeBssList(feeder, bssList, isPlayback);
 				}
