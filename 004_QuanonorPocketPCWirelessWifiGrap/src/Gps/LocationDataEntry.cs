@@ -66,19 +66,22 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.Gps
         }
         
 
+        /// <summary>
+        /// The numbers are written in round-trip form, so they read back bit for bit.
+        /// </summary>
         public override void WriteXml(XmlWriter writer)
         {
             writer.WriteStartElement("Location");
-            writer.WriteElementString("Latitude", Latitude.ToString(CultureInfo.InvariantCulture));
-            writer.WriteElementString("Longitude", Longitude.ToString(CultureInfo.InvariantCulture));
-            writer.WriteElementString("Altitude", Altitude.ToString(CultureInfo.InvariantCulture));
+            writer.WriteElementString("Latitude", Latitude.ToString("R", CultureInfo.InvariantCulture));
+            writer.WriteElementString("Longitude", Longitude.ToString("R", CultureInfo.InvariantCulture));
+            writer.WriteElementString("Altitude", Altitude.ToString("R", CultureInfo.InvariantCulture));
             // Speed is written by hand so it can carry a unit="knot" attribute, which
             // WriteElementString cannot add.
             writer.WriteStartElement("Speed");
             writer.WriteAttributeString("unit", "knot");
-            writer.WriteString(Speed.ToString(CultureInfo.InvariantCulture));
+            writer.WriteString(Speed.ToString("R", CultureInfo.InvariantCulture));
             writer.WriteEndElement();
-            writer.WriteElementString("Heading", Heading.ToString(CultureInfo.InvariantCulture));
+            writer.WriteElementString("Heading", Heading.ToString("R", CultureInfo.InvariantCulture));
             writer.WriteElementString("IsValid", IsValid.ToString(CultureInfo.InvariantCulture));
             writer.WriteEndElement();
         }

@@ -14,7 +14,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.Gps
         /// Loaded once at type initialisation from a fixed device path. If the file is missing or
         /// unreadable, the defaults are used, and Save writes back to that same path.
         /// </summary>
-        public static readonly Settings Default = FromFile(@"\My Documents\Wifi Graph\GPS.xml");
+        public static readonly Settings Default = FromFile(@"\My Documents\WiFi Graph\GPS.xml");
 
         // Settings file
         private string _filename;

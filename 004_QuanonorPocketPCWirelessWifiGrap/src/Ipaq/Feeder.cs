@@ -109,7 +109,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.Ipaq
 		{
 			// Without this DLL the radio is left alone and no exception is raised, so Started and
 			// Stopped still fire.
-			if (!File.Exists(@"\windows\ipaqutil.dll"))
+			if (!File.Exists(@"\Windows\ipaqutil.dll"))
 			{
 				return;
 			}

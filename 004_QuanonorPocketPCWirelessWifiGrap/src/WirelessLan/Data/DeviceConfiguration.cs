@@ -70,10 +70,12 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Data
         {
           if (reader.NodeType == XmlNodeType.Element)
           {
+            // Read as ticks: TimeSpan.FromMilliseconds rounds to whole milliseconds, which would
+            // turn 102.4 ms into 102 ms.
             if (reader.Name.Equals("AtimWindow"))
-              _atimWindow = TimeSpan.FromMilliseconds(float.Parse(reader.ReadElementString("AtimWindow")));
+              _atimWindow = TimeSpan.FromTicks((long)Math.Round(float.Parse(reader.ReadElementString("AtimWindow")) * (double)TimeSpan.TicksPerMillisecond));
             else if (reader.Name.Equals("BeaconPeriod"))
-              _beaconPeriod = TimeSpan.FromMilliseconds(float.Parse(reader.ReadElementString("BeaconPeriod")));
+              _beaconPeriod = TimeSpan.FromTicks((long)Math.Round(float.Parse(reader.ReadElementString("BeaconPeriod")) * (double)TimeSpan.TicksPerMillisecond));
             else if (reader.Name.Equals("DsConfig"))
               _dsConfig = Int32.Parse(reader.ReadElementString("DsConfig"));
             else if (reader.Name.Equals("FrequencyHoppingConfiguration"))
