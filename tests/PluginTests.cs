@@ -253,7 +253,7 @@ namespace WifiGraph.Tests
             bool useSystemFont = VisualSettings.Default.UseSystemFont;
             using (Dialogs dialogs = new Dialogs(form =>
             {
-                Dialogs.Field<CheckBox>(form, "useSystemFontCheckBox").Checked = !useSystemFont;
+                Dialogs.Field<CheckBox>(form, "useSystemFontCheckBox").CheckState = useSystemFont ? CheckState.Unchecked : CheckState.Checked;
                 Dialogs.Field<NumericUpDown>(form, "numberOfRowsNumericUpDown").Value = 3;
                 form.Close();
             }))

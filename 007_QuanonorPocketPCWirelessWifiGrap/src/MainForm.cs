@@ -321,10 +321,10 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
 			{
 				DisclaimerForm disclaimerForm = new DisclaimerForm();
 				DialogResult res = disclaimerForm.ShowDialog();
-				// On No, the exit is only queued; the dialog is still disposed and the welcome
-				// check still runs.
+				// On No, the exit is only queued, to run once the window is up; the dialog is still
+				// disposed and the welcome check still runs.
 				if (DialogResult.No == res)
-					Application.Exit();
+					BeginInvoke(new MethodInvoker(Application.Exit));
 				disclaimerForm.Dispose();
 			}
 
