@@ -303,6 +303,8 @@ namespace WifiGraph.Tests
             {
                 scratch.Port(3, scratch.File("modem", "ATZ\r\nOK\r\n"));
                 scratch.Port(6, scratch.File("gps", "\r\n$GPGLL,4916.45,N,12311.12,W,225444,A*31\r\n"));
+                // The program's own settings make its folder at start.
+                Directory.CreateDirectory(@"\My Documents\WiFi Graph");
                 GpsSettings.Default.ComPort = string.Empty;
                 GpsSettings.Default.ScanTimeout = TimeSpan.FromSeconds(2);
                 using (GpsSettingsForm form = new GpsSettingsForm())

@@ -67,12 +67,13 @@ namespace WifiGraph.Tests
         public Action<Form> OnForm;
 
         private readonly HashSet<Form> _handled = new HashSet<Form>();
+        private readonly Dictionary<Form, DateTime> _seen = new Dictionary<Form, DateTime>();
         private readonly System.Threading.Timer _timer;
 
         public Dialogs(Action<Form> onForm = null)
         {
             OnForm = onForm;
-            _timer = new System.Threading.Timer(Poll, null, 200, 200);
+            _timer = new System.Threading.Timer(Poll, null, 100, 100);
         }
 
         private void Poll(object state)
@@ -93,7 +94,11 @@ namespace WifiGraph.Tests
                     continue;
                 lock (_handled)
                 {
-                    if (!_handled.Add(form))
+                    // A form is handled once, and only once it has been up for a moment, as a
+                    // user would see it.
+                    if (!_seen.ContainsKey(form))
+                        _seen[form] = DateTime.Now;
+                    if (DateTime.Now - _seen[form] < TimeSpan.FromMilliseconds(300) || !_handled.Add(form))
                         continue;
                 }
                 Form target = form;

@@ -117,7 +117,9 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
 				Resize += new EventHandler(MainForm_Resize);
 
 				// Start is called last, after every drawable the visualizer uses has been wired
-				// up.
+				// up, and once this window has its handle: the visualizer hands the events of the
+				// feeders that start now to this window through Invoke.
+				CreateHandle();
 				_aggregator.Start();
 			}
 			finally
