@@ -61,9 +61,21 @@ namespace WifiGraph.Tests
             File.Delete(log);
             using (Dialogs dialogs = new Dialogs(form =>
             {
-                // The save dialog: its file name, then Save.
-                form.Controls.OfType<ComboBox>().First(c => c.Text == "Log.wfg").Text = "Recorded.wfg";
-                form.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == "Save").PerformClick();
+                // The save dialog: once its file list has loaded, nothing picked in it, a file name
+                // typed, then Save.
+                ListView files = form.Controls.OfType<ListView>().Single();
+                DateTime shown = DateTime.Now;
+                System.Windows.Forms.Timer wait = new System.Windows.Forms.Timer { Interval = 100 };
+                wait.Tick += delegate
+                {
+                    if (files.Items.Count == 0 && DateTime.Now - shown < TimeSpan.FromSeconds(3))
+                        return;
+                    wait.Stop();
+                    files.SelectedItems.Clear();
+                    form.Controls.OfType<ComboBox>().First(c => c.Text == "Log.wfg").Text = "Recorded.wfg";
+                    form.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == "Save").PerformClick();
+                };
+                wait.Start();
             }))
             using (MainForm main = ProgramTests.Start())
             {
@@ -73,7 +85,7 @@ namespace WifiGraph.Tests
                 Assert.True(main.Aggregator.LoggingEnabled);
 
                 TestFeeder.Running.Emit(new ConnectedDataEntry("COM6:"));
-                Thread.Sleep(50);
+                Thread.Sleep(200);
                 TestFeeder.Running.Emit(new DisconnectedDataEntry(EventArgs.Empty));
                 Item(Logging(main), "&Record").PerformClick();
                 Assert.Contains("Confirm: Do you want to stop recording log file?", dialogs.Messages);
@@ -84,7 +96,8 @@ namespace WifiGraph.Tests
                 document.Load(log);
                 XmlNodeList entries = document.SelectNodes("/Log/Entry");
                 Assert.Equal(new[] { "Connected", "Disconnected" }, entries.Cast<XmlElement>().Select(e => e.FirstChild.Name));
-                Assert.True(float.Parse(entries[1].Attributes["at"].Value) >= 50);
+                float[] times = entries.Cast<XmlElement>().Select(e => float.Parse(e.GetAttribute("at"))).ToArray();
+                Assert.InRange(times[1] - times[0], 150, 1000);
 
                 List<string> played = new List<string>();
                 main.Aggregator.DataReceived += (s, e) => played.Add(e.Value.GetType().Name);

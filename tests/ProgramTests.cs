@@ -121,15 +121,23 @@ namespace WifiGraph.Tests
             Assert.False(saved.ShowDisclaimer);
             Assert.False(saved.ShowWelcomeScreen);
 
-            // Disagreeing ends the program; the disclaimer comes again at the next start.
+            // Disagreeing ends the program, whose thread it quits; the disclaimer comes again at
+            // the next start.
             ProgramSettings.Default.ShowDisclaimer = true;
-            using (new Dialogs(form => Dialogs.Field<Button>(form, "disagreeButton").PerformClick()))
-            using (MainForm form = new MainForm())
+            bool visible = true;
+            System.Threading.Thread program = new System.Threading.Thread(() =>
             {
-                form.Show();
-                Application.DoEvents();
-                Assert.False(form.Visible);
-            }
+                using (new Dialogs(form => Dialogs.Field<Button>(form, "disagreeButton").PerformClick()))
+                using (MainForm form = new MainForm())
+                {
+                    form.Show();
+                    Application.DoEvents();
+                    visible = form.Visible;
+                }
+            });
+            program.Start();
+            program.Join();
+            Assert.False(visible);
             Assert.True(ProgramSettings.Default.ShowDisclaimer);
         }
 
