@@ -163,7 +163,6 @@ namespace WifiGraph.Tests
                 using (Dialogs dialogs = new Dialogs())
                 using (MainForm main = ProgramTests.Start())
                 {
-                    Item(Logging(main), "&Playback").Checked = false;
                     main.Aggregator.Playback(log);
                     ProgramTests.Pump(() => main.Aggregator.IsPlayback);
                     Item(Logging(main), "&Playback").PerformClick();
