@@ -50,6 +50,17 @@ namespace WifiGraph.Tests
         public bool AdHoc { get { return AdHocDrawable.IsVisible; } }
     }
 
+    /// <summary>Hands on the entries that the GPS feeder makes from its device's state once started.</summary>
+    public class GpsFeederProbe : GpsFeeder
+    {
+        public void Update(GpsState state)
+        {
+            OnDataReceived(new DataReceivedEventArgs(new LocationDataEntry(state)));
+            OnDataReceived(new DataReceivedEventArgs(new SatelliteInfoDataEntry(state)));
+            OnDataReceived(new DataReceivedEventArgs(new TimeDataEntry(state)));
+        }
+    }
+
     public class PluginTests
     {
         static readonly Random Random = new Random();
@@ -322,6 +333,35 @@ namespace WifiGraph.Tests
                 GpsSettings saved = GpsSettings.FromFile(GpsSettings.Default.Filename);
                 Assert.Equal("COM6:", saved.ComPort);
                 Assert.Equal(TimeSpan.FromSeconds(5), saved.ScanTimeout);
+            }
+        }
+
+        [Fact]
+        public void ViewSatellitesDrawsABarPerSatelliteBySignal()
+        {
+            GpsState state = new GpsState();
+            state.ProcessSentence("$GPGSV,2,1,08,01,40,083,30,02,17,308,35,12,07,344,40,14,22,228,45*00");
+            state.ProcessSentence("$GPGSV,2,2,08,15,10,120,50,18,10,120,55,22,10,120,60,24,10,120,38*00");
+            using (GpsFeederProbe feeder = new GpsFeederProbe())
+            using (ViewSatellitesForm form = new ViewSatellitesForm(feeder))
+            {
+                form.Show();
+                feeder.Update(state);
+                Dialogs.Field<Panel>(form, "_satellitePanel").Refresh();
+
+                // Each slot's bar, read up from the baseline: SNR 30..60 gives 3..64 pixels, an
+                // empty slot a 3-pixel stub; grey inside a black outline.
+                Bitmap bitmap = Dialogs.Field<Bitmap>(form, "_satelliteBitmap");
+                int[] heights = Enumerable.Range(0, 12).Select(slot =>
+                {
+                    int y = 75;
+                    while (bitmap.GetPixel(slot * 16 + 23, y - 1).ToArgb() != Color.LightGray.ToArgb())
+                        y--;
+                    return 76 - y;
+                }).ToArray();
+                Assert.Equal(new[] { 3, 10, 21, 32, 42, 53, 64, 17, 3, 3, 3, 3 }, heights);
+                Assert.Equal(Color.Black.ToArgb(), bitmap.GetPixel(16 + 7, 75).ToArgb());
+                Assert.Equal(Color.FromArgb(0x66, 0x66, 0x66).ToArgb(), bitmap.GetPixel(16 + 7, 74).ToArgb());
             }
         }
 

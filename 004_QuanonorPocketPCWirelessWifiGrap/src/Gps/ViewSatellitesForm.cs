@@ -273,14 +273,14 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.Gps
 						// stays visible next to an empty slot.
 						height = Math.Min(64, Math.Max(3, height));
 
-						// The height is negative, so the bar grows upward from the baseline at
-						// y=76; slots are 16 pixels apart with a 16-pixel left margin.
-						bounds = new Rectangle(counter * 16 + 16, 76, 14, -height);
+						// The bar's top is height pixels above the baseline at y=76, so it grows
+						// upward; slots are 16 pixels apart with a 16-pixel left margin.
+						bounds = new Rectangle(counter * 16 + 16, 76 - height, 14, height);
 						measurement = satellite.Id.ToString("D2", CultureInfo.InvariantCulture);
 					}
 					else
 					{
-						bounds = new Rectangle(counter * 16 + 16, 76, 14, -3);
+						bounds = new Rectangle(counter * 16 + 16, 76 - 3, 14, 3);
 						measurement = "XX";
 					}
 				}
@@ -288,7 +288,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.Gps
 				Font font = new Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular);
 				SizeF size = this.SatelliteBitmapGraphics.MeasureString(measurement, font);
 
-				this.SatelliteBitmapGraphics.FillRectangle(new SolidBrush(Color.FromArgb(0x666666)), bounds);
+				this.SatelliteBitmapGraphics.FillRectangle(new SolidBrush(Color.FromArgb(255, Color.FromArgb(0x666666))), bounds);
 				// Shrinking by one pixel keeps the outline inside the area just filled, because
 				// DrawRectangle paints one pixel beyond its width and height.
 				bounds.Height--;
@@ -298,7 +298,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.Gps
 				this.SatelliteBitmapGraphics.DrawString(
 					measurement, font,
 					new SolidBrush(Color.Black),
-					bounds.X + 7 - (size.Width / 2), bounds.Y + 2);
+					bounds.X + 7 - (size.Width / 2), 76 + 2);
 			}
 
 			// The whole picture is built in the off-screen bitmap and then copied in one step,
