@@ -91,15 +91,38 @@ namespace WifiGraph.Tests
             }
         }
 
+        /// <summary>What a user can't see of a form: controls past its client area, and buttons drawn without their label.</summary>
+        static IEnumerable<string> Unseen(Form form)
+        {
+            return form.Controls.Cast<Control>().Where(control =>
+            {
+                if (!form.ClientRectangle.Contains(control.Bounds))
+                    return true;
+                if (!(control is Button))
+                    return false;
+                using (Bitmap bitmap = new Bitmap(control.Width, control.Height))
+                {
+                    control.DrawToBitmap(bitmap, new Rectangle(Point.Empty, control.Size));
+                    for (int x = 4; x < control.Width - 4; x++)
+                        for (int y = 4; y < control.Height - 4; y++)
+                            if (bitmap.GetPixel(x, y).GetBrightness() < 0.4)
+                                return false;
+                    return true;
+                }
+            }).Select(control => form.Text + ": " + control.Text);
+        }
+
         [Fact]
         public void DisclaimerAndWelcomeShowAsTheSettingsSay()
         {
             ProgramSettings.Default.ShowDisclaimer = true;
             ProgramSettings.Default.ShowWelcomeScreen = true;
             List<string> shown = new List<string>();
+            List<string> unseen = new List<string>();
             using (new Dialogs(form =>
             {
                 shown.Add(form.Text);
+                unseen.AddRange(Unseen(form));
                 if (form is DisclaimerForm)
                 {
                     Dialogs.Field<CheckBox>(form, "doNotShowDisclaimerCheckBox").Checked = true;
@@ -114,6 +137,7 @@ namespace WifiGraph.Tests
             {
                 form.Show();
                 Assert.Equal(new[] { "Disclaimer", "Welcome" }, shown);
+                Assert.Empty(unseen);
                 Assert.True(form.Visible);
                 form.Close();
             }

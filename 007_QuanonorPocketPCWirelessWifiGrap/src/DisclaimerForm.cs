@@ -94,6 +94,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
 			this.Controls.Add(this.disagreeButton);
 			this.MaximizeBox = false;
 			this.MinimizeBox = false;
+			this.ClientSize = new System.Drawing.Size(OrientationAware.GetScreenWidth(), OrientationAware.GetScreenHeight());
+			this.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
 			this.Text = "Disclaimer";
 		}
 

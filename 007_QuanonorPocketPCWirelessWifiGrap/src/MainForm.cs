@@ -10,6 +10,7 @@ using System.Data;
 using Quanonor.PocketPC.TheLibrary;
 using Quanonor.PocketPC.TheLibrary.IO;
 using Quanonor.PocketPC.TheLibrary.Memory;
+using Quanonor.PocketPC.TheLibrary.Screen;
 
 using Quanonor.PocketPC.Drawing.GraphicsUI;
 using Quanonor.PocketPC.Wireless.WifiGraph.Visual;
@@ -261,6 +262,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
 			// 
 			this.Menu = this.mainMenu;
 			this.MinimizeBox = false;
+			this.ClientSize = new System.Drawing.Size(OrientationAware.GetScreenWidth(), OrientationAware.GetScreenHeight());
+			this.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
 			this.Text = "WiFi Graph";
 			this.Load += new System.EventHandler(this.MainForm_Load);
 			this.Closed += new System.EventHandler(this.MainForm_Closed);

@@ -473,6 +473,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
             // 
             this.Controls.Add(this.tabControl);
             this.Menu = this.mainMenu;
+            this.ClientSize = new System.Drawing.Size(OrientationAware.GetScreenWidth(), OrientationAware.GetScreenHeight());
+            this.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
             this.Text = "Options";
             this.Load += new System.EventHandler(this.OptionsForm_Load);
             this.Closed += new System.EventHandler(this.OptionsForm_Closed);

@@ -105,6 +105,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
 			this.Controls.Add(this.titleLabel);
 			this.Controls.Add(this.okButton);
 
+			this.ClientSize = new System.Drawing.Size(OrientationAware.GetScreenWidth(), OrientationAware.GetScreenHeight());
+			this.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
 			this.Text = "Welcome";
 		}
 		#endregion

@@ -166,6 +166,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.Gps
             Controls.Add(this.comPortLabel);
             Controls.Add(this.comPortComboBox);
             MinimizeBox = false;
+            ClientSize = new System.Drawing.Size(OrientationAware.GetScreenWidth(), OrientationAware.GetScreenHeight());
+            Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
             Text = "Settings";
             Closed += new EventHandler(SettingsForm_Closed);
             Paint += new PaintEventHandler(SettingsForm_Paint);

@@ -142,6 +142,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.Gps
 			this.Controls.Add(this.currentTimeTextBox);
 			this.Menu = this.mainMenu;
 			this.MinimizeBox = false;
+			this.ClientSize = new System.Drawing.Size(OrientationAware.GetScreenWidth(), OrientationAware.GetScreenHeight());
+			this.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
 			this.Text = "View Satellites";
 			this.Closed += new EventHandler(ViewSatellitesForm_Closed);
 			this.Paint += new PaintEventHandler(ViewSatellitesForm_Paint);

@@ -269,6 +269,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Visu
             // 
             this.Controls.Add(this.tabControl);
             this.Menu = this.mainMenu;
+            this.ClientSize = new System.Drawing.Size(OrientationAware.GetScreenWidth(), OrientationAware.GetScreenHeight());
+            this.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
             this.Text = "Options";
             this.Closed += new System.EventHandler(this.SettingsForm_Closed);
         }

@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Windows.Forms;
+using Quanonor.PocketPC.TheLibrary.Screen;
 
 namespace Quanonor.PocketPC.Wireless.WifiGraph.Data.Tcp
 {
@@ -62,6 +63,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Data.Tcp
 			this.Controls.Add(this.messagesTextBox);
 			this.Controls.Add(this.titleLabel);
 			this.Menu = this.mainMenu;
+			this.ClientSize = new System.Drawing.Size(OrientationAware.GetScreenWidth(), OrientationAware.GetScreenHeight());
+			this.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
 			this.Text = "TCP Self-Test";
 			this.Load += new System.EventHandler(this.SelfTestForm_Load);
 			this.Closed += new System.EventHandler(this.SelfTestForm_Closed);
