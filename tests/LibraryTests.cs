@@ -16,11 +16,13 @@ namespace WifiGraph.Tests
     public class SleepingThread : ExtendedThread
     {
         public bool Interrupted;
+        public ThreadPriority Priority;
 
         public SleepingThread(string name) : base(name) { }
 
         protected override void ThreadStart()
         {
+            Priority = Thread.CurrentThread.Priority;
             try
             {
                 for (;;)
@@ -44,6 +46,7 @@ namespace WifiGraph.Tests
             thread.Start();
             Thread.Sleep(100);
             Assert.Equal(ExtendedThreadState.Running, thread.State);
+            Assert.Equal(ThreadPriority.Normal, thread.Priority);
             Assert.Contains(thread, ExtendedThreadManager.Default.GetThreads());
 
             thread.Interrupt();

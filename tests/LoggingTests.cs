@@ -105,6 +105,18 @@ namespace WifiGraph.Tests
                 dialogs.WaitFor("\"Recorded.wfg\" is finished");
                 Assert.Equal(new[] { "ConnectedDataEntry", "DisconnectedDataEntry" }, played);
                 Item(Item(main.Menu.MenuItems[2], "Test Readings"), "Start").PerformClick();
+
+                // Quitting while recording leaves a whole log.
+                string quit = Folder + "Quit.wfg";
+                main.Aggregator.LogFileName = quit;
+                main.Aggregator.LoggingEnabled = true;
+                Item(Item(main.Menu.MenuItems[2], "Test Readings"), "Start").PerformClick();
+                TestFeeder.Running.Emit(new ConnectedDataEntry("COM6:"));
+                main.Close();
+                XmlDocument whole = new XmlDocument();
+                whole.Load(quit);
+                Assert.Equal(1, whole.SelectNodes("/Log/Entry").Count);
+                File.Delete(quit);
             }
         }
 
@@ -284,10 +296,22 @@ namespace WifiGraph.Tests
                         "GPS (NMEA-0183): Error while starting plug-in.\r\n(You are not allowed to call this DLL directly)"
                     }, dialogs.Messages);
                     Assert.False(Item(gps, "Start").Checked);
+                    // The refused feeder is released, so Start tries it again.
+                    Item(gps, "Start").PerformClick();
+                    Assert.Equal("GPS (NMEA-0183): Error while starting plug-in.\r\n(You are not allowed to call this DLL directly)", dialogs.Messages.Last());
 
                     Item(Item(plugins, "Wireless LAN (NDIS 5.1)"), "Start").PerformClick();
                     Assert.Equal("Wireless LAN (NDIS 5.1): Error while starting plug-in.\r\n(You are not allowed to call this DLL directly)", dialogs.Messages.Last());
                     Assert.Empty(main.Aggregator.GetActiveFeeders());
+
+                    // Taken from its layout manager, the visualizer still follows feeders that
+                    // start and stop.
+                    Dialogs.Field<Quanonor.PocketPC.Wireless.WifiGraph.Visual.Visualizer>(main, "_visualizer").LayoutManager = null;
+                    MenuItem test = Item(Item(plugins, "Test Readings"), "Start");
+                    test.PerformClick();
+                    Assert.True(test.Checked);
+                    test.PerformClick();
+                    Assert.False(test.Checked);
                 }
             }
             finally

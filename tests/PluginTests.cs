@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -115,7 +116,21 @@ namespace WifiGraph.Tests
             using (Scratch scratch = new Scratch())
             {
                 scratch.Adapter(WirelessTests.Home, WirelessTests.Cafe, WirelessTests.Party);
-                Bss[] read = ((BssListDataEntry) ReadBack(Scan())).GetBsss();
+                IDataEntry scan = Scan();
+                Bss[] read = ((BssListDataEntry) ReadBack(scan)).GetBsss();
+                // A log is written and read the same under a culture with a decimal comma.
+                string written = Write(scan);
+                CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    Assert.Equal(written, Write(scan));
+                    ReadBack(scan);
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                }
                 Assert.Equal(new[] { "Home Net", "cafe", "party" }, read.Select(b => b.Ssid));
                 Assert.Equal(116, read[2].RawData.Length);
             }
@@ -201,9 +216,12 @@ namespace WifiGraph.Tests
                     }
 
                     Thread.Sleep(1200);
-                    scratch.Adapter(lineA, lineB);
+                    scratch.Adapter(lineA.Replace("-55", "-45"), lineB);
                     visualizer.ProcessDataReceived(feeder, Scan());
                     Assert.Equal(new[] { added[2] }, removed);
+                    // The rise of 10 stands as a bar of 10 pixels over the centre line.
+                    Bitmap relative = (Bitmap) typeof(BssDrawable).GetField("_relativeChartBitmap", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cell);
+                    Assert.Contains(Enumerable.Range(0, relative.Width), x => Enumerable.Range(55, 15).Count(y => relative.GetPixel(x, y) == relative.GetPixel(x, 70)) == 10);
                     Assert.True(File.Exists(HistoryFile(c)));
 
                     visualizer.ProcessFeederStopped(feeder);
@@ -333,6 +351,10 @@ namespace WifiGraph.Tests
                 GpsSettings saved = GpsSettings.FromFile(GpsSettings.Default.Filename);
                 Assert.Equal("COM6:", saved.ComPort);
                 Assert.Equal(TimeSpan.FromSeconds(5), saved.ScanTimeout);
+
+                // A time-out too large for the reader keeps the default.
+                string large = scratch.File("GPS.xml", "<Gps><ComPort>COM6:</ComPort><ScanTimeout>9999999999</ScanTimeout></Gps>");
+                Assert.Equal(TimeSpan.FromSeconds(3), GpsSettings.FromFile(large).ScanTimeout);
             }
         }
 
@@ -363,12 +385,49 @@ namespace WifiGraph.Tests
                 Assert.Equal(Color.Black.ToArgb(), bitmap.GetPixel(16 + 7, 75).ToArgb());
                 Assert.Equal(Color.FromArgb(0x66, 0x66, 0x66).ToArgb(), bitmap.GetPixel(16 + 7, 74).ToArgb());
             }
+
+            // On a VGA screen the picture fills the panel of twice the size.
+            Environment.SetEnvironmentVariable("WIFIGRAPH_SCREEN_WIDTH", "480");
+            Environment.SetEnvironmentVariable("WIFIGRAPH_SCREEN_HEIGHT", "640");
+            try
+            {
+                using (GpsFeederProbe feeder = new GpsFeederProbe())
+                using (ViewSatellitesForm form = new ViewSatellitesForm(feeder))
+                using (Bitmap shown = new Bitmap(448, 192))
+                {
+                    form.Show();
+                    Panel panel = Dialogs.Field<Panel>(form, "_satellitePanel");
+                    Assert.Equal(new Size(448, 192), panel.Size);
+                    panel.DrawToBitmap(shown, new Rectangle(0, 0, 448, 192));
+                    Assert.Equal(Color.LightGray.ToArgb(), shown.GetPixel(440, 180).ToArgb());
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("WIFIGRAPH_SCREEN_WIDTH", null);
+                Environment.SetEnvironmentVariable("WIFIGRAPH_SCREEN_HEIGHT", null);
+            }
+        }
+
+        static void DisposeAndDrop(EventHandler stopped)
+        {
+            WifiFeeder feeder = new WifiFeeder();
+            feeder.Stopped += stopped;
+            Assert.Throws<SecurityException>(() => feeder.Start());
+            feeder.Dispose();
         }
 
         [Fact]
         public void WifiAndGpsFeedersAreRefusedByTheKeyCheck()
         {
-            Assert.Throws<SecurityException>(() => new WifiFeeder().Start());
+            // A refused feeder is disposed once and reports one stop, even when collected.
+            int stopped = 0;
+            Thread dropping = new Thread(() => DisposeAndDrop(delegate { stopped++; }));
+            dropping.Start();
+            dropping.Join();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.Equal(1, stopped);
             GpsSettings.Default.ComPort = "COM6:";
             Assert.Throws<SecurityException>(() => new GpsFeeder().Start());
         }

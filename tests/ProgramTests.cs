@@ -71,11 +71,28 @@ namespace WifiGraph.Tests
             return (ProgramSettings) loadFrom.Invoke(null, new object[] { ProgramSettings.Default.FileName });
         }
 
+        static MainForm StartBeside(string file)
+        {
+            try
+            {
+                return Start();
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
         [Fact]
         public void MainWindowOpensWithItsMenusAndExits()
         {
+            // A native DLL beside the program is no plug-in, and the others are still found.
+            string native = Path.Combine(Path.GetDirectoryName(typeof(MainForm).Assembly.Location), "native.dll");
+            File.WriteAllBytes(native, new byte[] { 0x7F, 0x45, 0x4C, 0x46, 2, 1, 1, 0 });
+            foreach (Type helper in new[] { typeof(Quanonor.PocketPC.Wireless.WifiGraph.Data.Helper), typeof(Quanonor.PocketPC.Wireless.WifiGraph.Visual.Helper) })
+                helper.GetField("_pluginAssemblies", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             using (Dialogs dialogs = new Dialogs())
-            using (MainForm form = Start())
+            using (MainForm form = StartBeside(native))
             {
                 Assert.Equal(new[] { "&Tools", "&Logging", "&Plug-ins" }, form.Menu.MenuItems.Cast<MenuItem>().Select(m => m.Text));
                 Assert.Equal(new[] { "GPS (NMEA-0183)", "iPAQ Wireless LAN Control", "Test Readings", "Wireless LAN (NDIS 5.1)" },
@@ -144,6 +161,28 @@ namespace WifiGraph.Tests
             ProgramSettings saved = Reload();
             Assert.False(saved.ShowDisclaimer);
             Assert.False(saved.ShowWelcomeScreen);
+
+            // Turned to landscape, both still show all they hold.
+            foreach (string[] screen in new[] { new[] { "320", "240" }, new[] { "640", "480" } })
+            {
+                Environment.SetEnvironmentVariable("WIFIGRAPH_SCREEN_WIDTH", screen[0]);
+                Environment.SetEnvironmentVariable("WIFIGRAPH_SCREEN_HEIGHT", screen[1]);
+                try
+                {
+                    foreach (Form form in new Form[] { new DisclaimerForm(), new WelcomeForm() })
+                        using (form)
+                        {
+                            form.Show();
+                            unseen.AddRange(Unseen(form));
+                        }
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("WIFIGRAPH_SCREEN_WIDTH", null);
+                    Environment.SetEnvironmentVariable("WIFIGRAPH_SCREEN_HEIGHT", null);
+                }
+            }
+            Assert.Empty(unseen);
 
             // Disagreeing ends the program, whose thread it quits; the disclaimer comes again at
             // the next start.

@@ -606,7 +606,7 @@ namespace Quanonor.PocketPC.Drawing.GraphicsUI
 					{
 						if ((drawable is DrawableCollection2) && !(drawable is ViewportDrawable))
 						{
-							IDrawable childDrawable = ((DrawableCollection2)drawable).DrawableAt(x, y);
+							IDrawable childDrawable = ((DrawableCollection2)drawable).DrawableAt(x - drawable.Left, y - drawable.Top);
 					
 							if (childDrawable == null)
 							{
@@ -646,7 +646,7 @@ namespace Quanonor.PocketPC.Drawing.GraphicsUI
 					{
 						if (drawable is DrawableCollection2)
 						{
-							drawables.AddRange(((DrawableCollection2)drawable).DrawablesAt(x, y));
+							drawables.AddRange(((DrawableCollection2)drawable).DrawablesAt(x - drawable.Left, y - drawable.Top));
 						}
 						else
 						{

@@ -25,11 +25,14 @@ namespace Quanonor.PocketPC.Drawing.GraphicsUI
 
         /// <summary>
         /// The buffer and the pending region are freed after the base disposal, so the control must
-        /// not paint after this.
+        /// not paint after this. The handlers come off a target that lives on.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
             base.Dispose (disposing);
+
+            if (disposing)
+                Target = null;
 
             DestroyBackBuffer();
             DestroyInvalidatedRegion();
@@ -199,6 +202,8 @@ namespace Quanonor.PocketPC.Drawing.GraphicsUI
             base.OnResize (e);
             if (BackBuffer != null)
                 BackBuffer.Size = Size;
+            // A rebuilt buffer starts blank, so the next paint redraws the whole area.
+            ResetInvalidatedRegion();
         }
 
         private void ProcessInvalidated(object sender, InvalidatedEventArgs e)

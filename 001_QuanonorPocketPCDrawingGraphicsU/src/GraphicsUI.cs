@@ -633,6 +633,9 @@ namespace Quanonor.PocketPC.Drawing.GraphicsUI {
                             InternalDraw(g, ourOffset);
                         }
                     }
+                    // The caller's clip is put back, so siblings drawn after this one are not cut
+                    // to this element's mask.
+                    g.Clip = clipMask;
                 }
             }
         }
@@ -821,6 +824,12 @@ namespace Quanonor.PocketPC.Drawing.GraphicsUI {
         /// Called from Dispose().
         /// </param>
         protected virtual void Dispose(bool disposing) {
+            // The handlers come off a target that lives on
+            if(disposing && _target != null) {
+                _target.BoundsChanged -= new BoundsChangedEventHandler(ProcessBoundsChanged);
+                _target.Invalidated -= new InvalidatedEventHandler(ProcessInvalidated);
+                _target.MaskChanged -= new EventHandler(ProcessMaskChanged);
+            }
             // Release our references to GDI+ objects
             DestroyBackBuffer();
             DestroyChildInvalidatedRegion();
@@ -918,9 +927,11 @@ namespace Quanonor.PocketPC.Drawing.GraphicsUI {
             _mask.MakeEmpty();
             // The target's full rectangle is scaled into local space and then clipped to this
             // instance's own rectangle. A ceiling that rounds one pixel past Width or Height is
-            // trimmed by the intersection. This reads Target.Width and Target.Height, so Target
-            // must be set whenever the mask is rebuilt.
-            _mask.Union(ToLocalSpace(new Rectangle(0, 0, Target.Width, Target.Height)));
+            // trimmed by the intersection. This reads Target.Width and Target.Height; the mask
+            // stays empty while Target is null.
+            if(Target != null) {
+                _mask.Union(ToLocalSpace(new Rectangle(0, 0, Target.Width, Target.Height)));
+            }
             _mask.Intersect(new Rectangle(0, 0, Width, Height));
             // The flag is cleared only here, and InvalidateMask() sets it again.
             _invalidMask = false;
@@ -1235,7 +1246,9 @@ namespace Quanonor.PocketPC.Drawing.GraphicsUI {
                         _target.MaskChanged += new EventHandler(ProcessMaskChanged);
                     }
                     // The earlier Invalidate() covers the area before the swap; this one repaints
-                    // it with the new target.
+                    // it with the new target, whose buffer is rebuilt and drawn in full.
+                    InvalidateBackBuffer();
+                    InvalidateTarget();
                     Invalidate();
                     InvalidateMask();
                     if(Bounds != oldBounds) {
@@ -1320,7 +1333,7 @@ namespace Quanonor.PocketPC.Drawing.GraphicsUI {
                             // then places it in g's space, matching drawingBox.
                             drawMask.Translate(Left, Top);
                             drawMask.Translate(offset.X, offset.Y);
-                            drawMask.Intersect(g.Clip);
+                            drawMask.Intersect(savedClipMask);
                             if(!drawMask.IsEmpty(g)) {
                                 g.Clip = drawMask;
                                 if(BackColor != Color.Transparent) {
@@ -1430,8 +1443,7 @@ namespace Quanonor.PocketPC.Drawing.GraphicsUI {
         /// A BoundsChangedEventArgs that contains the event data.
         /// </param>
         private void ProcessBoundsChanged(object sender, BoundsChangedEventArgs e) {
-            // Dispose leaves the subscriptions to Target in place, so each handler returns early
-            // once this instance is disposed.
+            // Each handler returns early once this instance is disposed.
             if(IsDisposed) return;
             // The target's size may have changed. The buffer is dropped and rebuilt at the new
             // size on the next Draw, and the mask is rebuilt from the new size. The whole target
@@ -1439,10 +1451,10 @@ namespace Quanonor.PocketPC.Drawing.GraphicsUI {
             InvalidateBackBuffer();
             InvalidateMask();
             InvalidateTarget();
-            // Repaints the areas derived from both the target's old and new bounds. Target is the
-            // sender here, so it is set.
-            Invalidate(ToLocalSpace(e.OldBounds));
-            Invalidate(ToLocalSpace(Target.Bounds));
+            // Repaints the areas derived from both the target's old and new sizes, taken in the
+            // target's own space. Target is the sender here, so it is set.
+            Invalidate(ToLocalSpace(new Rectangle(Point.Empty, e.OldBounds.Size)));
+            Invalidate(ToLocalSpace(new Rectangle(Point.Empty, Target.Bounds.Size)));
         }
         
         /// <summary>

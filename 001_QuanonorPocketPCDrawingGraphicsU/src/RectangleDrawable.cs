@@ -105,7 +105,8 @@ namespace Quanonor.PocketPC.Drawing.GraphicsUI
             }
             if (Color != Color.Transparent)
             {
-                g.DrawRectangle(Pen, rect);
+                // DrawRectangle covers Width + 1 by Height + 1 pixels, so the outline is one less.
+                g.DrawRectangle(Pen, rect.X, rect.Y, rect.Width - 1, rect.Height - 1);
             }
         }
     }

@@ -139,7 +139,7 @@ namespace Quanonor.PocketPC.Drawing.GraphicsUI {
 			set {
 				if (_target != value) {
 					// Old bounds are taken before the swap because Width and Height depend on the
-					// target. BoundsChanged is raised only when the new target is non-null.
+					// target. BoundsChanged is raised for a null target too, whose size is zero.
 					BoundsChangedEventArgs oldBoundsArgs = new BoundsChangedEventArgs(Bounds);
 					if (_target != null) {
 						Target.BoundsChanged -= new BoundsChangedEventHandler(ProcessBoundsChanged);
@@ -156,8 +156,8 @@ namespace Quanonor.PocketPC.Drawing.GraphicsUI {
 						Target.Invalidated += new InvalidatedEventHandler(ProcessInvalidated);
 						Target.MaskChanged += new EventHandler(ProcessMaskChanged);
 						Invalidate();
-						OnBoundsChanged(oldBoundsArgs);
 					}
+					OnBoundsChanged(oldBoundsArgs);
 				}
 			}
 		}
@@ -332,7 +332,7 @@ namespace Quanonor.PocketPC.Drawing.GraphicsUI {
 			for (int n = 0; n < RepeatY; n++) {
 				for (int p = 0; p < RepeatX; p++) {
 					Rectangle rect2 = e.Rectangle;
-					rect2.Offset(Target.Left + p * Target.Width, Target.Top + n * Target.Height);
+					rect2.Offset(Target.Left + p * Target.Bounds.Right, Target.Top + n * Target.Bounds.Bottom);
 					Invalidate(rect2);
 				}
 			}

@@ -203,6 +203,11 @@ namespace Quanonor.PocketPC.Drawing.GraphicsUI {
 		public void Dispose() { Dispose(true); }
 		protected virtual void Dispose(bool disposing) {
 			//clean up
+			if (disposing && _target != null) {
+				_target.BoundsChanged -= new BoundsChangedEventHandler(ProcessBoundsChanged);
+				_target.Invalidated -= new InvalidatedEventHandler(ProcessInvalidated);
+				_target.MaskChanged -= new EventHandler(ProcessMaskChanged);
+			}
 			DestroyMask();
 			
 			//mark us as disposed

@@ -29,6 +29,8 @@ namespace Quanonor.PocketPC.Drawing.GraphicsUI
 					if(_bitmap != null)
 						Invalidate();
 					_bitmap = value;
+					// The offset is wrapped again into the new bitmap's size.
+					_offset = new Point(Helper.WrapValue(_offset.X, 0, Width), Helper.WrapValue(_offset.Y, 0, Height));
 					if(_bitmap != null)
 						Invalidate();
 					
@@ -67,6 +69,8 @@ namespace Quanonor.PocketPC.Drawing.GraphicsUI
 			set
 			{
 				_colorKey = value;
+				if(_imageAttribute != null)
+					_imageAttribute.Dispose();
 				// Color.Transparent means no colour key, so images are drawn without attributes.
 				if(_colorKey != Color.Transparent)
 				{

@@ -150,9 +150,17 @@ namespace Quanonor.PocketPC.Gps.Nmea
 				throw Quanonor.PocketPC.TheLibrary.Win32Error.CreateNativeException();
 
 			// Baud rate and timeouts are applied after the handle exists; if either throws, the
-			// handle opened here is not closed.
-			SetBaudRate();
-			SetTimeouts();
+			// handle opened here is closed so the port is not left locked.
+			try
+			{
+				SetBaudRate();
+				SetTimeouts();
+			}
+			catch
+			{
+				Window.CloseHandle(handle);
+				throw;
+			}
 		}
 
 		/// <summary>
@@ -303,6 +311,9 @@ namespace Quanonor.PocketPC.Gps.Nmea
 					ret = Window.WriteFile(handle, ptr, n, out written, IntPtr.Zero);
 					if (ret == false)
 						throw Quanonor.PocketPC.TheLibrary.Win32Error.CreateNativeException();
+					// The write timeout passed with nothing taken, so the loop would never end.
+					if (written == 0)
+						throw new TimeoutException();
 				}
 
 				n -= written;

@@ -174,6 +174,8 @@ namespace Quanonor.PocketPC.Gps.Nmea {
 		
 		private void DestroyDevice()
 		{
+			// The old device's events no longer reach this manager.
+			UnregisterDevice();
 			device.Interrupt();
 			device = null;
 			comPort = string.Empty;
@@ -205,6 +207,8 @@ namespace Quanonor.PocketPC.Gps.Nmea {
 		/// </summary>
 		private void GPSDevice_Error(object sender, EventArgs args) 
 		{
+			if (sender != device)
+				return;
 			device = null;
 			comPort = string.Empty;
 			OnDisconnected(EventArgs.Empty);

@@ -14,6 +14,13 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex
 			_color = Color.Transparent;
 		}
 
+		protected override void Dispose(bool disposing)
+		{
+			DestroyBrush();
+			DestroyPen();
+			base.Dispose(disposing);
+		}
+
 		private void DestroyBrush()
 		{
 			if (_brush != null)
@@ -90,8 +97,9 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex
 
 			if (BackColor != Color.Transparent)
 				g.FillRectangle(Brush, clipRect);
+			// DrawRectangle covers Width + 1 by Height + 1 pixels, so the outline is one less.
 			if (Color != Color.Transparent)
-				g.DrawRectangle(Pen, clipRect);
+				g.DrawRectangle(Pen, clipRect.X, clipRect.Y, clipRect.Width - 1, clipRect.Height - 1);
 		}
 
 		private Brush _brush;

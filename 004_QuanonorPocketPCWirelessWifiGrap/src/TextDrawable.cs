@@ -299,10 +299,13 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex
                     rect.Offset(0, -2);
                     // Auto-sized text is drawn from a point, unclipped; fixed bounds draw inside
                     // the rectangle.
-                    if (AutoResize)
-                        g.DrawString(Text, Font, new SolidBrush(Color), rect.Left, rect.Top);
-                    else
-                        g.DrawString(Text, Font, new SolidBrush(Color), rect);
+                    using (SolidBrush brush = new SolidBrush(Color))
+                    {
+                        if (AutoResize)
+                            g.DrawString(Text, Font, brush, rect.Left, rect.Top);
+                        else
+                            g.DrawString(Text, Font, brush, rect);
+                    }
                 }
                 else
                 {

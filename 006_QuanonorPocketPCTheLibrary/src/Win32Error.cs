@@ -123,9 +123,15 @@ namespace Quanonor.PocketPC.TheLibrary
             // Must run right after the failing call that was declared with SetLastError = true,
             // because later native calls can overwrite the value.
             long nativeError = Marshal.GetLastWin32Error();
-            // If FormatMessage fails, its own Win32Exception propagates, carrying the formatting
-            // error instead of the original one.
-            return new Win32Exception((int) nativeError, FormatMessage(nativeError));
+            // If FormatMessage fails, the exception carries the original error without its text.
+            try
+            {
+                return new Win32Exception((int) nativeError, FormatMessage(nativeError));
+            }
+            catch (Win32Exception)
+            {
+                return new Win32Exception((int) nativeError);
+            }
         }
     }
 }

@@ -161,10 +161,11 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
 
 		private void LayoutComponentForQvgaLandscape()
 		{
-			disclaimerLabel.Bounds = new Rectangle(8, 8, 224, 208);
-			agreeButton.Bounds = new Rectangle(8, 224, 72, 20);
-			doNotShowDisclaimerCheckBox.Bounds = new Rectangle(8, 248, 208, 20);
-			disagreeButton.Bounds = new Rectangle(160, 224, 72, 20);
+			// The landscape screen is only 240 pixels tall, so the text takes its full width.
+			disclaimerLabel.Bounds = new Rectangle(8, 8, 304, 152);
+			agreeButton.Bounds = new Rectangle(8, 168, 72, 20);
+			doNotShowDisclaimerCheckBox.Bounds = new Rectangle(8, 196, 208, 20);
+			disagreeButton.Bounds = new Rectangle(240, 168, 72, 20);
 		}
 
 		private void LayoutComponentForQvgaSquare()
@@ -186,10 +187,10 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
 
 		private void LayoutComponentForVgaLandscape()
 		{
-			disclaimerLabel.Bounds = new Rectangle(16, 16, 448, 416);
-			agreeButton.Bounds = new Rectangle(16, 448, 144, 40);
-			doNotShowDisclaimerCheckBox.Bounds = new Rectangle(16, 496, 416, 40);
-			disagreeButton.Bounds = new Rectangle(320, 448, 144, 40);
+			disclaimerLabel.Bounds = new Rectangle(16, 16, 608, 304);
+			agreeButton.Bounds = new Rectangle(16, 336, 144, 40);
+			doNotShowDisclaimerCheckBox.Bounds = new Rectangle(16, 392, 416, 40);
+			disagreeButton.Bounds = new Rectangle(480, 336, 144, 40);
 		}
 
 		private void LayoutComponentForVgaSquare()

@@ -289,12 +289,17 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
 			{
 				// The form is held weakly, so it can be collected between uses; it is rebuilt when
 				// collected and reset on every access.
-				if (_optionsForm == null || _optionsForm.Target == null)
-					_optionsForm = new WeakReference(new OptionsForm());
-				((OptionsForm)_optionsForm.Target).Aggregator = _aggregator;
-				((OptionsForm)_optionsForm.Target).Visualizer = _visualizer;
-				((OptionsForm)_optionsForm.Target).Reset();
-				return (OptionsForm)_optionsForm.Target;
+				// Target is read once, so a collection after the read cannot leave it null.
+				OptionsForm optionsForm = (_optionsForm == null) ? null : (OptionsForm)_optionsForm.Target;
+				if (optionsForm == null)
+				{
+					optionsForm = new OptionsForm();
+					_optionsForm = new WeakReference(optionsForm);
+				}
+				optionsForm.Aggregator = _aggregator;
+				optionsForm.Visualizer = _visualizer;
+				optionsForm.Reset();
+				return optionsForm;
 			}
 		}
 
@@ -337,6 +342,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
 			{
 				WelcomeForm welcomeForm = new WelcomeForm();
 				welcomeForm.ShowDialog();
+				welcomeForm.Dispose();
 
 				// The welcome screen shows once; the flag is cleared whatever way the dialog
 				// closes.
@@ -434,8 +440,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
 
 			string path = @"\My Documents\WiFi Graph";
 			DirectoryInfo di = new DirectoryInfo(path);
-			// GetFiles throws if the folder does not exist.
-			FileInfo[] logFiles = di.GetFiles("*.wfg");
+			// A folder not made yet holds no logs.
+			FileInfo[] logFiles = di.Exists ? di.GetFiles("*.wfg") : new FileInfo[0];
 
 			int j = 0;
 			if (logFiles.Length == 0)
@@ -577,10 +583,10 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
 			private void LayoutManager_BoundsChanged(object sender, BoundsChangedEventArgs e)
 			{
 				// The old bounds are widened the same way as Size, so listeners get a rectangle
-				// the size of the border.
+				// the size of the border, at the border's own place.
 				OnBoundsChanged(new BoundsChangedEventArgs(new Rectangle(
-					e.OldBounds.X,
-					e.OldBounds.Y,
+					Left,
+					Top,
 					e.OldBounds.Width + e.OldBounds.X * 2,
 					e.OldBounds.Height + e.OldBounds.Y * 2
 					)));

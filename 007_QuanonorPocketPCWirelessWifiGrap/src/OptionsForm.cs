@@ -603,6 +603,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
                 {
                     int textYCoord = 0;
                     using (Graphics textGraphics = Graphics.FromImage(textBitmap))
+                    using (SolidBrush textBrush = new SolidBrush(Color.Black))
                     {
                         textGraphics.Clear(Color.White);
 
@@ -620,7 +621,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
                             SizeF textSize = textGraphics.MeasureString(credit.Name, font);
                             // Each line is centred within the widest line. For example, a 60 pixel
                             // name in a 100 pixel wide image is drawn at x = (100 - 60) / 2 = 20.
-                            textGraphics.DrawString(credit.Name, font, new SolidBrush(Color.Black), (int)((textImageSize.Width - textSize.Width) / 2), textYCoord);
+                            textGraphics.DrawString(credit.Name, font, textBrush, (int)((textImageSize.Width - textSize.Width) / 2), textYCoord);
                             textYCoord += (int)textSize.Height + 2;
                         }
                     }
@@ -914,18 +915,24 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
         }
 
         /// <summary>
-        /// Any exception from Aggregator.StartTcpServer skips the rest, so the wait cursor and
-        /// widgets are left as they were; the caller shows the error.
+        /// Any exception from Aggregator.StartTcpServer skips the rest, so the widgets are left as
+        /// they were, and the wait cursor is reset; the caller shows the error.
         /// </summary>
         private void StartTcpServer()
         {
             if (Aggregator != null)
             {
                 Cursor.Current = Cursors.WaitCursor;
-                Aggregator.StartTcpServer();
-                activeClientsListBox.Items.Clear();
-                RefreshTcpServerWidgets();
-                Cursor.Current = Cursors.Default;
+                try
+                {
+                    Aggregator.StartTcpServer();
+                    activeClientsListBox.Items.Clear();
+                    RefreshTcpServerWidgets();
+                }
+                finally
+                {
+                    Cursor.Current = Cursors.Default;
+                }
             }
         }
 

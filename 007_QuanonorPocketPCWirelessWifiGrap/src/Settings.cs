@@ -101,23 +101,23 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
 			try
 			{
 				// get the whole and everything of the element
+				reader.MoveToContent();
 				if (reader.IsEmptyElement == true)
 				{
 					reader.ReadStartElement("Settings");
 				}
 				else
 				{
-					// read the root element
-					reader.ReadStartElement("Settings");
-
 					// get any attributes
 					try
 					{
-						// The reader has already moved past the root start tag here, so this reads
-						// the attribute of whatever node comes next.
+						// The reader stands on the root start tag, whose attribute this reads.
 						this.Version = reader.GetAttribute("version");
 					}
 					catch (XmlException) { /* ignoring unavailable attributes */}
+
+					// read the root element
+					reader.ReadStartElement("Settings");
 
 					// looping
 					while (true)

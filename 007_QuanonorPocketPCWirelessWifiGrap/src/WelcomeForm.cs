@@ -174,12 +174,13 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
 		#region LayoutComponentForQvgaLandscape()
 		private void LayoutComponentForQvgaLandscape()
 		{
-			this.signatureLabel.Bounds = new Rectangle(72, 232, 160, 20);
-			this.visibilityLabel.Bounds = new Rectangle(8, 192, 224, 32);
-			this.cautionLabel.Bounds = new Rectangle(8, 130, 224, 54);
-			this.welcomeTextLabel.Bounds = new Rectangle(8, 38, 224, 82);
-			this.titleLabel.Bounds = new Rectangle(8, 8, 224, 20);
-			this.okButton.Bounds = new Rectangle(160, 264, 72, 20);
+			// The landscape screen is only 240 pixels tall, so the labels take its full width.
+			this.signatureLabel.Bounds = new Rectangle(152, 186, 160, 20);
+			this.visibilityLabel.Bounds = new Rectangle(8, 150, 304, 32);
+			this.cautionLabel.Bounds = new Rectangle(8, 100, 304, 46);
+			this.welcomeTextLabel.Bounds = new Rectangle(8, 32, 304, 64);
+			this.titleLabel.Bounds = new Rectangle(8, 8, 304, 20);
+			this.okButton.Bounds = new Rectangle(240, 212, 72, 20);
 		}
 		#endregion
 
@@ -212,12 +213,13 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
 		#region LayoutComponentForVgaLandscape()
 		private void LayoutComponentForVgaLandscape()
 		{
-			this.signatureLabel.Bounds = new Rectangle(144, 464, 320, 40);
-			this.visibilityLabel.Bounds = new Rectangle(16, 384, 448, 64);
-			this.cautionLabel.Bounds = new Rectangle(16, 260, 448, 108);
-			this.welcomeTextLabel.Bounds = new Rectangle(16, 76, 448, 164);
-			this.titleLabel.Bounds = new Rectangle(16, 16, 448, 40);
-			this.okButton.Bounds = new Rectangle(320, 528, 144, 40);
+			// The QVGA landscape bounds doubled, to fit a screen 480 pixels tall.
+			this.signatureLabel.Bounds = new Rectangle(304, 372, 320, 40);
+			this.visibilityLabel.Bounds = new Rectangle(16, 300, 608, 64);
+			this.cautionLabel.Bounds = new Rectangle(16, 200, 608, 92);
+			this.welcomeTextLabel.Bounds = new Rectangle(16, 64, 608, 128);
+			this.titleLabel.Bounds = new Rectangle(16, 16, 608, 40);
+			this.okButton.Bounds = new Rectangle(480, 424, 144, 40);
 		}
 		#endregion
 

@@ -82,14 +82,16 @@ namespace Quanonor.PocketPC.Wireless.Ndis80211.Estimation
         
 		protected virtual void OnDataCaptured(DataCapturedEventArgs args)
 		{
-			if (dataCaptured != null)
-				dataCaptured(this, args);
+			DataCapturedEventHandler handler = dataCaptured;
+			if (handler != null)
+				handler(this, args);
 		}
         
 		protected virtual void OnError(ErrorEventArgs args)
 		{
-			if (error != null)
-				error(this, args);
+			ErrorEventHandler handler = error;
+			if (handler != null)
+				handler(this, args);
 		}
 
 		#endregion

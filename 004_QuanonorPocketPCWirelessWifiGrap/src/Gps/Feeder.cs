@@ -34,7 +34,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.Gps
 
     protected virtual void Dispose(bool disposing)
     {
-      DestroyGpsDevice();
+      if (disposing)
+        DestroyGpsDevice();
     }
 
     protected GpsDevice Device

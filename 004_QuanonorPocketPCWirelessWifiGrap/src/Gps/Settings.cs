@@ -110,11 +110,12 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.Gps
                                 try
                                 {
                                     // Negative values are clamped to 0 seconds, and a non-numeric
-                                    // value keeps the 3-second default. An overflowing number
-                                    // raises OverflowException, which is not caught here.
+                                    // or overflowing value keeps the 3-second default.
                                     _scanTimeout = TimeSpan.FromSeconds(Math.Max(0, int.Parse(reader.ReadElementString("ScanTimeout"))));
                                 }
                                 catch(FormatException)
+                                { }
+                                catch(OverflowException)
                                 { }
                             }
                             else

@@ -39,7 +39,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.Gps
             // Parsing with the invariant culture matches WriteXml, so logs read the same on any
             // device locale. The invariant general format has no fraction of a second, so a round
             // trip drops milliseconds.
-            _currentUtcTime = DateTime.Parse(reader.ReadElementString("CurrentUtcTime"), CultureInfo.InvariantCulture);
+            _currentUtcTime = DateTime.Parse(reader.ReadElementString("CurrentUtcTime"), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
             reader.ReadEndElement();
         }
 
@@ -53,7 +53,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.Gps
             writer.WriteStartElement("Time");
             // This is the format read back by the XmlReader constructor. If it is changed, both
             // sides must be changed together.
-            writer.WriteElementString("CurrentUtcTime", this.CurrentUtcTime.ToString(CultureInfo.InvariantCulture));
+            writer.WriteElementString("CurrentUtcTime", this.CurrentUtcTime.ToString("o", CultureInfo.InvariantCulture));
             writer.WriteEndElement();
         }
 

@@ -218,7 +218,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.Gps
 			this.DestroySatelliteBitmap();
 
 			// The size matches the small-screen panel. On large screens the panel grows to 448x192
-			// but the bitmap stays 224x96.
+			// and the bitmap is stretched over it.
 			this._satelliteBitmap = new Bitmap(224, 96);
 			this._satelliteBitmapGraphics = Graphics.FromImage(this.SatelliteBitmap);
 
@@ -243,7 +243,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.Gps
 		private void ClearSatelliteBitmap()
 		{
 			this.SatelliteBitmapGraphics.Clear(Color.LightGray);
-			this.SatelliteBitmapGraphics.DrawRectangle(new Pen(Color.Black), new Rectangle(0, 0, this._satelliteBitmap.Width - 1, this._satelliteBitmap.Height - 1));
+			using (Pen borderPen = new Pen(Color.Black))
+				this.SatelliteBitmapGraphics.DrawRectangle(borderPen, new Rectangle(0, 0, this._satelliteBitmap.Width - 1, this._satelliteBitmap.Height - 1));
 		}
 
 		private void satellitePanel_Paint(Object sender, PaintEventArgs e)
@@ -290,22 +291,26 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.Gps
 				Font font = new Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular);
 				SizeF size = this.SatelliteBitmapGraphics.MeasureString(measurement, font);
 
-				this.SatelliteBitmapGraphics.FillRectangle(new SolidBrush(Color.FromArgb(255, Color.FromArgb(0x666666))), bounds);
+				using (SolidBrush barBrush = new SolidBrush(Color.FromArgb(255, Color.FromArgb(0x666666))))
+					this.SatelliteBitmapGraphics.FillRectangle(barBrush, bounds);
 				// Shrinking by one pixel keeps the outline inside the area just filled, because
 				// DrawRectangle paints one pixel beyond its width and height.
 				bounds.Height--;
 				bounds.Width--;
-				this.SatelliteBitmapGraphics.DrawRectangle(new Pen(Color.Black), bounds);
+				using (Pen outlinePen = new Pen(Color.Black))
+					this.SatelliteBitmapGraphics.DrawRectangle(outlinePen, bounds);
 
-				this.SatelliteBitmapGraphics.DrawString(
-					measurement, font,
-					new SolidBrush(Color.Black),
-					bounds.X + 7 - (size.Width / 2), 76 + 2);
+				using (SolidBrush textBrush = new SolidBrush(Color.Black))
+					this.SatelliteBitmapGraphics.DrawString(
+						measurement, font,
+						textBrush,
+						bounds.X + 7 - (size.Width / 2), 76 + 2);
+				font.Dispose();
 			}
 
 			// The whole picture is built in the off-screen bitmap and then copied in one step,
 			// which cuts flicker on the panel.
-			e.Graphics.DrawImage(SatelliteBitmap, 0, 0);
+			e.Graphics.DrawImage(SatelliteBitmap, this._satellitePanel.ClientRectangle);
 		}
 
 		/*========================-event handling methods-======================*/
@@ -383,9 +388,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.Gps
 
 		private void ProcessTimeDataEntry(TimeDataEntry entry)
 		{
-			// "hh" is a 12-hour clock with no AM/PM marker, so morning and afternoon times look
-			// the same.
-			this.currentTimeTextBox.Text = entry.GetLocalTime().ToString("yy-MMM-dd, hh:mm:ss", CultureInfo.InvariantCulture);
+			// "HH" is a 24-hour clock, so morning and afternoon times differ.
+			this.currentTimeTextBox.Text = entry.GetLocalTime().ToString("yy-MMM-dd, HH:mm:ss", CultureInfo.InvariantCulture);
 		}
 
 		private void ProcessSatelliteInfoDataEntry(SatelliteInfoDataEntry entry)

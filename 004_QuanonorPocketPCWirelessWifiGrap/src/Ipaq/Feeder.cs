@@ -143,7 +143,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.Ipaq
 			// Polls every 100 ms until the status matches, otherwise throws once the time limit
 			// passes.
 			StopWatch watch = new StopWatch();
-			while (watch.Current < TimeSpan.FromSeconds(1000))
+			while (watch.Current < TimeSpan.FromSeconds(10))
 			{
 				Thread.Sleep(100);
 				if (Window.iPAQGetWLANRadioStatus() == state)

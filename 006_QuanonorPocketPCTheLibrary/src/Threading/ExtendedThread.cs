@@ -36,9 +36,13 @@ namespace Quanonor.PocketPC.TheLibrary.Threading
                 // check, and Dispose does not wait for it.
                 Interrupt();
 
-                _threadJoinEvent.Set();
-                _threadJoinEvent.Close();
-                _threadJoinEvent = null;
+                // The lock keeps OnStopped from setting the event between Close and the nulling.
+                lock (_threadJoinEventSyncRoot)
+                {
+                    _threadJoinEvent.Set();
+                    _threadJoinEvent.Close();
+                    _threadJoinEvent = null;
+                }
             }
 
             if (disposing)
@@ -58,13 +62,16 @@ namespace Quanonor.PocketPC.TheLibrary.Threading
         /// <param name="args">Contains information about the event to raise.</param>
         protected virtual void OnStopped(EventArgs args)
         {
-            try
+            lock (_threadJoinEventSyncRoot)
             {
-                _threadJoinEvent.Set();
-            }
-            catch (NullReferenceException)
-            {
-                // dispose () method may have been called already.
+                try
+                {
+                    _threadJoinEvent.Set();
+                }
+                catch (NullReferenceException)
+                {
+                    // dispose () method may have been called already.
+                }
             }
             // Raised on the worker thread, after State has become Terminated.
             if (Stopped != null)
@@ -94,6 +101,7 @@ namespace Quanonor.PocketPC.TheLibrary.Threading
             _isInterrupted = false;
             _name = name;
             _thread = null;
+            _threadPriority = ThreadPriority.Normal;
             _threadJoinEvent = new ManualResetEvent(false);
             _threadJoinEventSyncRoot = new object();
             _threadSyncRoot = new object();

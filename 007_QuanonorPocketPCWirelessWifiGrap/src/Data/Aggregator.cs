@@ -62,13 +62,24 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Data
 
         protected virtual void Dispose(bool disposing)
         {
-            // Feeders are managed objects and are only torn down on an explicit Dispose, never
-            // from the finalizer.
+            // Set first, so feeders stopping during the teardown show no playback message.
+            _isDisposed = true;
+
+            // Feeders and the open log are managed objects and are only torn down on an explicit
+            // Dispose, never from the finalizer.
             if (disposing)
             {
                 try
                 {
                     DestroyActiveFeeders();
+                }
+                catch
+                {
+                }
+
+                try
+                {
+                    this.LoggingEnabled = false;
                 }
                 catch
                 {
@@ -91,8 +102,6 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Data
             catch
             {
             }
-
-            _isDisposed = true;
 
             GC.SuppressFinalize(this);
         }
@@ -470,7 +479,9 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Data
 
         private void Feeder_DataReceived(object sender, DataReceivedEventArgs e)
         {
-            if (this.IsTcpServerStarted)
+            // The server is read once, as the UI thread may stop it meanwhile.
+            Server server = this.TcpServer;
+            if (server != null)
             {
                 MemoryStream buffer = null;
                 XmlTextWriter xtw = null;
@@ -494,7 +505,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Data
                     // consecutive XML documents on it.
                     buffer.WriteByte(0);
 
-                    TcpServer.WriteBytes(buffer.ToArray());
+                    server.WriteBytes(buffer.ToArray());
                 }
                 finally
                 {

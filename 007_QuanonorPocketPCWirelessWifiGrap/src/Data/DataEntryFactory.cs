@@ -44,7 +44,9 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Data
 
         private void LoadDataEntryClasses()
         {
-            _dataEntryNameMethodInfoTable = new Hashtable();
+            // Built aside and stored only when complete, so a failure leaves the field null and
+            // the next access loads again.
+            Hashtable table = new Hashtable();
 
             DataEntryAttribute dataEntryAttribute;
             foreach (Assembly assembly in Helper.GetPluginAssemblies())
@@ -58,16 +60,15 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Data
                         {
                             if (CreateDataEntryFromXmlAttribute.GetAttribute(methodInfo) != null)
                             {
-                                // Goes through the property, not the field; the field is already
-                                // non-null here, so this does not reload. A second static creation
-                                // method on one type, or two types with the same element name,
-                                // makes Add throw ArgumentException.
-                                DataEntryNameMethodInfoTable.Add(dataEntryAttribute.ElementName, methodInfo);
+                                // A second static creation method on one type, or two types with
+                                // the same element name, makes Add throw ArgumentException.
+                                table.Add(dataEntryAttribute.ElementName, methodInfo);
                             }
                         }
                     }
                 }
             }
+            _dataEntryNameMethodInfoTable = table;
         }
 
         public IDataEntry CreateDataEntry(XmlReader reader)

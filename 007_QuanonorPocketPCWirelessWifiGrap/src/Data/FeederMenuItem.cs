@@ -437,6 +437,11 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Data
 					else if (newMenuItem is SwitchMenuItem)
 					{
 						newMenuItem.Enabled = value;
+						// The check mark shows the running feeder's value, and none once stopped.
+						if (value)
+							((SwitchMenuItem)newMenuItem).RefreshValue();
+						else
+							newMenuItem.Checked = false;
 					}
 				}
 			}
@@ -574,11 +579,18 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Data
 			try
 			{
 				_feeder.Dispose();
+				// A feeder that raised no Stopped while disposing is released here.
+				this.OnStopped(EventArgs.Empty);
 			}
 			catch
 			{
 				// Cleared before rethrowing so the menu can start a fresh instance even though
-				// disposal failed.
+				// disposal failed; the discarded feeder's events no longer reach the menu.
+				if (_feeder != null)
+				{
+					_feeder.Started -= new EventHandler(this.ProcessFeederStarted);
+					_feeder.Stopped -= new EventHandler(this.ProcessFeederStopped);
+				}
 				_feeder = null;
 				throw;
 			}

@@ -60,11 +60,14 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Data
 			{
 				try
 				{
-					// Only IOException is ignored; other load failures such as a bad image
-					// propagate to the caller.
+					// A file that cannot be read, or a native DLL that is no assembly, is
+					// skipped; other load failures propagate to the caller.
 					assemblies.Add(Assembly.LoadFrom(fileInfo.FullName));
 				}
 				catch (IOException)
+				{
+				}
+				catch (BadImageFormatException)
 				{
 				}
 			}

@@ -68,6 +68,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Data
 					StopWatch stopWatch = new StopWatch();
 					TimeSpan dataTime = TimeSpan.MinValue;
 
+					// Moved onto the root first, so a log with no entries, <Log />, is seen as empty.
+					reader.MoveToContent();
 					if (reader.IsEmptyElement)
 					{
 						reader.ReadStartElement("Log");

@@ -32,8 +32,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Visual
 
 			foreach (FileInfo f in fi.Directory.GetFiles("*.dll"))
 			{
-				// Only failures raised as IOException are skipped. Any other load error
-				// propagates.
+				// Failures raised as IOException, and native DLLs that are no assembly, are
+				// skipped. Any other load error propagates.
 				try
 				{
 					asms.Add(Assembly.LoadFrom(f.FullName));
@@ -41,6 +41,9 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Visual
 				catch (IOException)
 				{
 					// Assemblies that cannot be loaded are ignored.
+				}
+				catch (System.BadImageFormatException)
+				{
 				}
 			}
 

@@ -25,7 +25,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Visual
 			using (Graphics g = Graphics.FromImage(_bitmap))
 			{
 				g.Clear(BackColor);
-				g.DrawString(Message, Font, new SolidBrush(Color), 0, 0);
+				using (SolidBrush brush = new SolidBrush(Color))
+					g.DrawString(Message, Font, brush, 0, 0);
 			}
 		}
 
@@ -54,6 +55,11 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Visual
 			{
 				_bitmap.Dispose();
 				_bitmap = null;
+			}
+			if (_font != null)
+			{
+				_font.Dispose();
+				_font = null;
 			}
 
 			base.Dispose(disposing);

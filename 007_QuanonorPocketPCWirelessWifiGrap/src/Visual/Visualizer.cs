@@ -64,6 +64,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Visual
 				visualizer.Dispose();
 			}
 			_typeVisualizerTable.Clear();
+			_noPluginsMessage.Dispose();
+			_isDisposed = true;
 			GC.SuppressFinalize(this);
 		}
 
@@ -123,6 +125,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Visual
 						{
 							_layoutManager.Remove(drawable);
 						}
+						if (_layoutManager.Contains(_noPluginsMessage))
+							_layoutManager.Remove(_noPluginsMessage);
 					}
 					_layoutManager = value;
 					if (_layoutManager != null)
@@ -376,7 +380,9 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Visual
 		private void RefreshNoPluginsMessage()
 		{
 			// The notice shows when there are no active feeders, or only the two built-in ones;
-			// any other feeder hides it.
+			// any other feeder hides it. With no layout manager there is nowhere to show it.
+			if (LayoutManager == null)
+				return;
 			bool show = true;
 			foreach (IFeeder feeder in Aggregator.GetActiveFeeders())
 			{

@@ -73,9 +73,9 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Data
             // Read as ticks: TimeSpan.FromMilliseconds rounds to whole milliseconds, which would
             // turn 102.4 ms into 102 ms.
             if (reader.Name.Equals("AtimWindow"))
-              _atimWindow = TimeSpan.FromTicks((long)Math.Round(float.Parse(reader.ReadElementString("AtimWindow")) * (double)TimeSpan.TicksPerMillisecond));
+              _atimWindow = TimeSpan.FromTicks((long)Math.Round(float.Parse(reader.ReadElementString("AtimWindow"), System.Globalization.CultureInfo.InvariantCulture) * (double)TimeSpan.TicksPerMillisecond));
             else if (reader.Name.Equals("BeaconPeriod"))
-              _beaconPeriod = TimeSpan.FromTicks((long)Math.Round(float.Parse(reader.ReadElementString("BeaconPeriod")) * (double)TimeSpan.TicksPerMillisecond));
+              _beaconPeriod = TimeSpan.FromTicks((long)Math.Round(float.Parse(reader.ReadElementString("BeaconPeriod"), System.Globalization.CultureInfo.InvariantCulture) * (double)TimeSpan.TicksPerMillisecond));
             else if (reader.Name.Equals("DsConfig"))
               _dsConfig = Int32.Parse(reader.ReadElementString("DsConfig"));
             else if (reader.Name.Equals("FrequencyHoppingConfiguration"))
@@ -104,11 +104,11 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Data
       writer.WriteAttributeString("unit", "ms");
       // "F1" keeps one decimal, so times below 0.05 ms are lost. Example: 102.4 ms is written as
       // "102.4".
-      writer.WriteString(this.AtimWindow.TotalMilliseconds.ToString("F1"));
+      writer.WriteString(this.AtimWindow.TotalMilliseconds.ToString("F1", System.Globalization.CultureInfo.InvariantCulture));
       writer.WriteEndElement();
       writer.WriteStartElement("BeaconPeriod");
       writer.WriteAttributeString("unit", "ms");
-      writer.WriteString(this.BeaconPeriod.TotalMilliseconds.ToString("F1"));
+      writer.WriteString(this.BeaconPeriod.TotalMilliseconds.ToString("F1", System.Globalization.CultureInfo.InvariantCulture));
       writer.WriteEndElement();
       writer.WriteElementString("DsConfig", this.DsConfig.ToString(System.Globalization.CultureInfo.InvariantCulture));
 

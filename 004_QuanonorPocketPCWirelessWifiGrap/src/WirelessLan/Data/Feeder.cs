@@ -36,11 +36,12 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Data
 		public void Dispose()
 		{
 			this.Dispose(true);
+			GC.SuppressFinalize(this);
 		}
 
 		/// <summary>
-		/// Stopped is raised on every call, including from the finalizer and when no scan was ever
-		/// started. The estimator is only torn down when disposing is true.
+		/// Stopped is raised on every call, including from the finalizer of a feeder never
+		/// disposed and when no scan was ever started. The estimator is only torn down when disposing is true.
 		/// </summary>
 		protected virtual void Dispose(bool disposing)
 		{

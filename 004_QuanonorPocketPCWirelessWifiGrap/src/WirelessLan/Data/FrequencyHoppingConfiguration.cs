@@ -65,10 +65,9 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Data
                         if (reader.Name.Equals("DwellTime"))
                         {
                             // Only the element text is parsed as milliseconds; the "unit"
-                            // attribute is ignored. Single.Parse uses the current culture, so a
-                            // file written under a culture with a different decimal separator can
-                            // fail to parse or be misread.
-                            _dwellTime = TimeSpan.FromMilliseconds((float)Single.Parse(reader.ReadElementString("DwellTime")));
+                            // attribute is ignored. The invariant culture reads the file the same
+                            // whatever the device's decimal separator.
+                            _dwellTime = TimeSpan.FromMilliseconds((float)Single.Parse(reader.ReadElementString("DwellTime"), CultureInfo.InvariantCulture));
                         }
                         else if (reader.Name.Equals("HopPattern"))
                         {
@@ -117,9 +116,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Data
 
             writer.WriteStartElement("DwellTime");
             writer.WriteAttributeString("unit", "ms");
-            // Unlike the integer fields, this uses the current culture, which is what the loader's
-            // Single.Parse expects on the same culture.
-            writer.WriteString(DwellTime.TotalMilliseconds.ToString());
+            // Like the integer fields, this uses the invariant culture that the loader expects.
+            writer.WriteString(DwellTime.TotalMilliseconds.ToString(CultureInfo.InvariantCulture));
             writer.WriteEndElement();
 
             writer.WriteElementString("HopPattern", HopPattern.ToString(CultureInfo.InvariantCulture));

@@ -432,9 +432,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Visu
             {
                 _relativeChartBitmapGraphics.FillRectangle(CyanSolidBrush, _chartOffset, 0, 1, _relativeChartBitmap.Height);
             }
-            // A negative height makes a rise draw upward from the centre line. How a drop, which
-            // gives a positive height, is drawn depends on how this FillRectangle treats the sign.
-            _relativeChartBitmapGraphics.FillRectangle(fillBrush, x, 70, 1, -value);
+            // A rise draws upward from the centre line and a drop downward from it.
+            _relativeChartBitmapGraphics.FillRectangle(fillBrush, x, Math.Min(70, 70 - value), 1, Math.Abs(value));
             // Always marks the zero line, so an unchanged reading still shows one pixel in the
             // zero colour.
             _relativeChartBitmapGraphics.FillRectangle(fillBrush, x, 70, 1, 1);

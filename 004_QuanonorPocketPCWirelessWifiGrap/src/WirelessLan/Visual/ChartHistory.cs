@@ -76,13 +76,9 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Visu
         // the next Load then builds a fresh instance and rereads the file.
         WeakReference wr = (WeakReference)_bssInfoChartHistoryPool[bssInfo];
         ChartHistory ch;
-        // Target is read twice here; the object can be collected between the check and the cast,
-        // leaving ch null.
-        if (wr != null && wr.Target != null)
-        {
-          ch = (ChartHistory)wr.Target;
-        }
-        else
+        // Target is read once, so a collection after the read cannot leave ch null.
+        ch = (wr != null) ? (ChartHistory)wr.Target : null;
+        if (ch == null)
         {
           ch = new ChartHistory(bssInfo);
           wr = new WeakReference(ch);
@@ -209,9 +205,10 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Visu
 
     protected virtual void OnUpdated(UpdatedEventArgs args)
     {
-      if (_updated != null) // shortcut -- save method calls if we can
+      UpdatedEventHandler updated = _updated;
+      if (updated != null) // shortcut -- save method calls if we can
       {
-        _updated(this, args);
+        updated(this, args);
       }
     }
     #endregion
@@ -335,10 +332,9 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Visu
                   // Loaded samples fill slots 0..count-1, so the ring restarts at 0 and discards
                   // the constructor's start offset.
                   _startIndex = 0;
-                  // These thresholds leave the current sample null when only one sample was
-                  // loaded, and the last sample null with two.
-                  _currentRssiData = (count > 1) ? _items[_count - 1] : (RssiData)null;
-                  _lastRssiData = (count > 2) ? _items[_count - 2] : (RssiData)null;
+                  // The current sample needs one loaded sample and the last sample two.
+                  _currentRssiData = (count > 0) ? _items[_count - 1] : (RssiData)null;
+                  _lastRssiData = (count > 1) ? _items[_count - 2] : (RssiData)null;
                 }
                 else
                 {

@@ -128,10 +128,10 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Visu
         VendorNameDrawable.Text = Vendor.Default.FindByMacAddressPrefix(bss.Bssid.Replace("-", string.Empty).Substring(0, 6));
       }
 
-      // Converts kHz to a 2.4 GHz channel number; e.g. 2437000 kHz gives (2437 - 2407) / 5 = 6.
-      // Other bands fall outside 1..15 and show "Ch N/A".
-      int chan = (((bss.Configuration.DsConfig / 1000) - 2407) / 5);
-      if (chan >= 1 && chan <= 15)
+      // Converts kHz to a 2.4 GHz channel number; e.g. 2437000 kHz gives (2437 - 2407) / 5 = 6,
+      // and 2484 MHz is channel 14. Other bands fall outside 1..14 and show "Ch N/A".
+      int chan = (bss.Configuration.DsConfig / 1000 == 2484) ? 14 : (((bss.Configuration.DsConfig / 1000) - 2407) / 5);
+      if (chan >= 1 && chan <= 14)
         ChannelDrawable.Text = string.Format(CultureInfo.InvariantCulture, "Ch {0}", chan);
       else
         ChannelDrawable.Text = "Ch N/A";

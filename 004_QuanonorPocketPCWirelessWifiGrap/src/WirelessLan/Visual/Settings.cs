@@ -83,6 +83,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Visu
         {
             try
             {
+                reader.MoveToContent();
                 // An empty <Settings/> element carries no children, so only the start tag is
                 // consumed and all defaults apply.
                 if (reader.IsEmptyElement == true)

@@ -530,6 +530,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Visu
             displayScanPanelCheckBox.Checked = Settings.Default.DisplayScanPanel;
             showChannelAsFrequencyCheckBox.Checked = Settings.Default.ShowChannelAsFrequency;
             removeInactiveAPCheckBox.Checked = Settings.Default.RemoveInactiveAP;
+            removeInactiveAPCheckBox_CheckStateChanged(this, EventArgs.Empty);
             // TotalSeconds is truncated to whole seconds. For example, a period of 12.7 s loads as
             // 12.
             removeInactiveAPTrackBar.Value = (int)Settings.Default.RemoveInactiveAPPeriod.TotalSeconds;

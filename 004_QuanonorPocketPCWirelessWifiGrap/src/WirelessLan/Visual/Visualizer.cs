@@ -54,6 +54,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Visu
 				return; // Already cleaned up.
 			}
 
+			Settings.Default.Modified -= new EventHandler(ProcessSettingsModified);
+
 			// Dispose child components.		
 			foreach (IDrawable d in _drawables)
 			{

@@ -47,7 +47,9 @@ namespace Quanonor.PocketPC.TheLibrary.Windows.Forms
 
         private void ProcessSelectedIndexChanged(object sender, EventArgs args)
         {
-            // Relies on SelectedIndex being a valid index into TabPages.
+            // With no page selected there is nothing to initialize.
+            if (_tabControl.SelectedIndex < 0)
+                return;
             TabPage tabPage = _tabControl.TabPages[_tabControl.SelectedIndex];
             // Pages are tracked by reference, so each TabPage raises Initialize at most once per
             // initializer.
