@@ -41,7 +41,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Data
 
 		/// <summary>
 		/// Stopped is raised on every call, including from the finalizer of a feeder never
-		/// disposed and when no scan was ever started. The estimator is only torn down when disposing is true.
+		/// disposed and when no scan was ever started. The estimator is only torn down when
+		/// disposing is true.
 		/// </summary>
 		protected virtual void Dispose(bool disposing)
 		{
