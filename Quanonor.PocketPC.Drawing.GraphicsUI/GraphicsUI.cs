@@ -1374,8 +1374,8 @@ namespace Quanonor.PocketPC.Drawing.GraphicsUI {
             if(Target == null) {
                 return Point.Empty;
             }
-            float xScale = (float)Width / (float)Target.Width;
-            float yScale = (float)Height / (float)Target.Height;
+            float xScale = (float)Width / Target.Width;
+            float yScale = (float)Height / Target.Height;
             // Math.Round rounds halves to even. With a scale of 1.5, a point at 3 maps to 4 (4.5
             // rounds down) and a point at 5 maps to 8 (7.5 rounds up).
             return new Point((int)Math.Round(targetPoint.X * xScale), (int)Math.Round(targetPoint.Y * yScale));
@@ -1393,8 +1393,8 @@ namespace Quanonor.PocketPC.Drawing.GraphicsUI {
         private Rectangle ToLocalSpace(Rectangle targetRect) {
             // Requires Target to be set. Each scale is local size over target size; for example,
             // 200 / 100 gives 2.
-            float xScale = (float)Width / (float)Target.Width;
-            float yScale = (float)Height / (float)Target.Height;
+            float xScale = (float)Width / Target.Width;
+            float yScale = (float)Height / Target.Height;
             Point min, max;
             // Left and top are floored and right and bottom are ceiled, so the result covers every
             // local pixel the target rectangle touches. With Width 150 and Target.Width 100, the

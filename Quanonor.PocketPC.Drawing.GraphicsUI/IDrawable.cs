@@ -3,45 +3,42 @@ using System.Drawing;
 
 namespace Quanonor.PocketPC.Drawing.GraphicsUI
 {
-    /// <summary>
-    /// Carries the bounds from before a change, so listeners can redraw the area that was vacated.
-    /// </summary>
-    public class BoundsChangedEventArgs : EventArgs
-    {
-        private Rectangle _oldBounds;
-        
-        public BoundsChangedEventArgs(Rectangle oldBounds)
-        {
-            _oldBounds = oldBounds;
-        }
+	/// <summary>
+	/// The common contract for elements drawn onto a shared Graphics. Changes to bounds, mask or
+	/// painted areas are reported through the three events.
+	/// </summary>
+	public interface IDrawable
+	{
+		event BoundsChangedEventHandler BoundsChanged;
 
-        public Rectangle OldBounds
-        {
-            get
-            {
-                return _oldBounds;
-            }
-        }
-    }
+		event EventHandler MaskChanged;
 
-    /// <summary>
-    /// The changed area, in the coordinates of the drawable that raised the event.
-    /// </summary>
-    public class InvalidatedEventArgs : EventArgs
-    {
-        private Rectangle _rectangle;
+		event InvalidatedEventHandler Invalidated;
 
-        public InvalidatedEventArgs(Rectangle rect)
-        {
-            _rectangle = rect;
-        }
+		Rectangle Bounds { get; set; }
 
-        public Rectangle Rectangle
-        {
-            get
-            {
-                return _rectangle;
-            }
-        }
-    }
+		Color BackColor { get; set; }
+
+		Point Location { get; set; }
+
+		Region Mask { get; }
+
+		Size Size { get; set; }
+
+		bool IsVisible { get; set; }
+
+		int Left { get; set; }
+
+		int Top { get; set; }
+
+		int Width { get; set; }
+
+		int Height { get; set; }
+
+		void Draw(Graphics g, Point offset);
+
+		void Invalidate();
+
+		void Invalidate(Rectangle rect);
+	}
 }

@@ -320,8 +320,7 @@ namespace Quanonor.PocketPC.Drawing.GraphicsUI {
 				return;
 			// Rebuilds our old bounds from the target's old extent; e.g. old Right 25, RepeatX 3
 			// gives old width 75.
-			BoundsChangedEventArgs args2 = new BoundsChangedEventArgs(new Rectangle(this.Left, this.Top, e.OldBounds.Right * RepeatX, e.OldBounds.Bottom * RepeatY));
-			OnBoundsChanged(args2);
+			OnBoundsChanged(new BoundsChangedEventArgs(new Rectangle(this.Left, this.Top, e.OldBounds.Right * RepeatX, e.OldBounds.Bottom * RepeatY)));
 		}
 		private void ProcessInvalidated(object sender, InvalidatedEventArgs e) {
 			if (CleanedUp)
@@ -331,9 +330,9 @@ namespace Quanonor.PocketPC.Drawing.GraphicsUI {
 			Invalidate();
 			for (int n = 0; n < RepeatY; n++) {
 				for (int p = 0; p < RepeatX; p++) {
-					Rectangle rect2 = e.Rectangle;
-					rect2.Offset(Target.Left + p * Target.Bounds.Right, Target.Top + n * Target.Bounds.Bottom);
-					Invalidate(rect2);
+					Rectangle rect = e.Rectangle;
+					rect.Offset(Target.Left + p * Target.Bounds.Right, Target.Top + n * Target.Bounds.Bottom);
+					Invalidate(rect);
 				}
 			}
 		}
