@@ -25,8 +25,8 @@ namespace Quanonor.PocketPC.Wireless.Ndis80211
 			// skip length
 			reader.ReadUInt32();
 
-			configuration._beaconPeriod = WifiDevice.From1024Milliseconds(reader.ReadUInt32());
-			configuration._atimWindow = WifiDevice.From1024Milliseconds(reader.ReadUInt32());
+			configuration._beaconPeriod = WifiDevice.From1024Microseconds(reader.ReadUInt32());
+			configuration._atimWindow = WifiDevice.From1024Microseconds(reader.ReadUInt32());
 			configuration._dsConfig = (int) reader.ReadUInt32();
 			configuration._frequencyHoppingConfiguration = FrequencyHoppingConfiguration.FromReader(reader);
 

@@ -32,7 +32,7 @@ namespace Quanonor.PocketPC.Wireless.Ndis80211
 			fhConfig._hopSet = (int) reader.ReadUInt32();
 
 			// dwell time
-			fhConfig._dwellTime = WifiDevice.From1024Milliseconds(reader.ReadUInt32());
+			fhConfig._dwellTime = WifiDevice.From1024Microseconds(reader.ReadUInt32());
 
 			return fhConfig;
 		}

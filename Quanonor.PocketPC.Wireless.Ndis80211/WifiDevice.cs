@@ -60,7 +60,7 @@ namespace Quanonor.PocketPC.Wireless.Ndis80211
 		/// <summary>
 		/// NDIS times count 1024 microseconds, so a beacon period of 100 is 102.4 ms.
 		/// </summary>
-		public static TimeSpan From1024Milliseconds(uint value)
+		public static TimeSpan From1024Microseconds(uint value)
 		{
 			return TimeSpan.FromTicks(value * 10240L);
 		}
