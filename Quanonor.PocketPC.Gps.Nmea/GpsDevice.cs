@@ -61,7 +61,7 @@ namespace Quanonor.PocketPC.Gps.Nmea
         //
 		protected override void ThreadStart()
 		{
-			ComPortStream comPort = null;
+			ComPortStream stream = null;
 
 			try
 			{
@@ -72,7 +72,7 @@ namespace Quanonor.PocketPC.Gps.Nmea
 					
 					// Receiver speed is fixed at 4800 baud here; the port opens on the worker
 					// thread, so open failures are reported through Error.
-					comPort = new ComPortStream(this.comPort, 4800);
+					stream = new ComPortStream(this.comPort, 4800);
 
 					bool started = false;
 					byte[] readBuffer = new byte[Settings.Default.BufferSize];
@@ -81,7 +81,7 @@ namespace Quanonor.PocketPC.Gps.Nmea
 					{
 						if (IsInterrupted) break;
 
-						int numRead = comPort.Read(readBuffer, 0, readBuffer.Length);
+						int numRead = stream.Read(readBuffer, 0, readBuffer.Length);
 
 						if (numRead != 0)
 						{
@@ -91,13 +91,13 @@ namespace Quanonor.PocketPC.Gps.Nmea
 
 							if (buffer.IndexOf("\r\n") >= 0)
 							{
-								string[] temp = buffer.Split('\n');
+								string[] lines = buffer.Split('\n');
 								// The last piece after the final newline is an incomplete sentence
 								// and is kept for the next read.
-								buffer = temp[temp.Length-1];
-								for(int i=0;i<temp.Length-1;i++)
+								buffer = lines[lines.Length-1];
+								for(int i=0;i<lines.Length-1;i++)
 								{
-									string line = temp[i].TrimEnd('\r');
+									string line = lines[i].TrimEnd('\r');
 									if (line.StartsWith("$GP"))
 									{
 										if (!started)
@@ -133,8 +133,8 @@ namespace Quanonor.PocketPC.Gps.Nmea
 			}
 			finally
 			{
-				if (comPort != null)
-					comPort.Close();
+				if (stream != null)
+					stream.Close();
 			}
 		}
 

@@ -3,7 +3,7 @@ using System.Globalization;
 
 namespace Quanonor.PocketPC.Gps.Nmea
 {
-    public partial class GpsState : ICloneable
+    public class GpsState : ICloneable
 	{
 		/// <summary>
 		/// Parts of the GSV group being collected, indexed by message number minus one. Null means

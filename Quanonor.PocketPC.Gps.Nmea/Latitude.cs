@@ -143,21 +143,21 @@ namespace Quanonor.PocketPC.Gps.Nmea
 			}
 
 			// Read position
-			string longStr = reader.ReadElementString("Latitude");
+			string latStr = reader.ReadElementString("Latitude");
 
 			// Read indicator
-			if (longStr[0] == 'N')
+			if (latStr[0] == 'N')
 			{
 				indicator = Indicator.North;
 			}
-			else if (longStr[0] == 'S')
+			else if (latStr[0] == 'S')
 			{
 				indicator = Indicator.South;
 			}
 			else
 			{
 				throw new ArgumentException(
-					string.Format("Invalid indicator in XML - \"{0}\"", longStr[0]));
+					string.Format("Invalid indicator in XML - \"{0}\"", latStr[0]));
 			}
 
 			// Read position
@@ -167,12 +167,12 @@ namespace Quanonor.PocketPC.Gps.Nmea
 			{
 				// The XML holds a hemisphere letter, then decimal degrees, as written by WriteXml.
 				// For example, "S33.5" reads as South, 33 degrees, 30 minutes.
-				position = Double.Parse(longStr.Substring(1), CultureInfo.InvariantCulture);
+				position = Double.Parse(latStr.Substring(1), CultureInfo.InvariantCulture);
 			}
 			catch (FormatException)
 			{
 				throw new ArgumentException(
-					string.Format("Invalid degree in XML - \"{0}\"", longStr.Substring(1)));
+					string.Format("Invalid degree in XML - \"{0}\"", latStr.Substring(1)));
 			}
 
 			// Splits decimal degrees back into whole degrees and minutes; 49.274166 gives 49 and
