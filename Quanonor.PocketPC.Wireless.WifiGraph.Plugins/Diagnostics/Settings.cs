@@ -133,8 +133,6 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Diagnostics
 
             XmlTextWriter writer = null;
 
-            Version version = Assembly.GetExecutingAssembly().GetName().Version;
-
             try
             {
                 writer = new XmlTextWriter(this.FileName, Encoding.UTF8);
