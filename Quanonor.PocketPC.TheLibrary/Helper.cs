@@ -1,9 +1,5 @@
 using System;
 
-#region Using directives
-
-#endregion
-
 namespace Quanonor.PocketPC.TheLibrary
 {
     /// <summary>

@@ -2,10 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 
-#region Using directives
-
-#endregion
-
 namespace Quanonor.PocketPC.TheLibrary
 {
     /// <summary>

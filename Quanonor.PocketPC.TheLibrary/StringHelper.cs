@@ -1,9 +1,5 @@
 using System.Text;
 
-#region Using directives
-
-#endregion
-
 namespace Quanonor.PocketPC.TheLibrary
 {
     /// <summary>

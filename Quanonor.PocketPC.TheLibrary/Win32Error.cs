@@ -4,10 +4,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using Quanonor.PocketPC.TheLibrary.Memory;
 
-#region Using directives
-
-#endregion
-
 namespace Quanonor.PocketPC.TheLibrary
 {
     /// <summary>

@@ -2,10 +2,6 @@ using System;
 using System.Collections;
 using System.IO;
 
-#region Using directives
-
-#endregion
-
 namespace Quanonor.PocketPC.TheLibrary.IO
 {
     /// <summary>
@@ -63,9 +59,9 @@ namespace Quanonor.PocketPC.TheLibrary.IO
             switch (Type)
             {
                 case ComparerType.LastAccessTime:
-                    return DateTime.Compare(((FileSystemInfo) x).LastAccessTime, ((FileSystemInfo) y).LastAccessTime);
+                    return DateTime.Compare(x.LastAccessTime, y.LastAccessTime);
                 case ComparerType.LastWriteTime:
-                    return DateTime.Compare(((FileSystemInfo) x).LastWriteTime, ((FileSystemInfo) y).LastWriteTime);
+                    return DateTime.Compare(x.LastWriteTime, y.LastWriteTime);
             }
             // Reached only if Type holds a value outside the two enum members.
             throw new System.NotSupportedException();

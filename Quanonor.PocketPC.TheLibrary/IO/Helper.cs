@@ -1,9 +1,5 @@
 using System.IO;
 
-#region Using directives
-
-#endregion
-
 namespace Quanonor.PocketPC.TheLibrary.IO
 {
     /// <summary>

@@ -1,10 +1,6 @@
 using System;
 using System.IO;
 
-#region Using directives
-
-#endregion
-
 namespace Quanonor.PocketPC.TheLibrary.IO
 {
     /// <summary>

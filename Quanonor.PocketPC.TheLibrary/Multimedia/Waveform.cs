@@ -1,10 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 
-#region Using directives
-
-#endregion
-
 namespace Quanonor.PocketPC.TheLibrary.Multimedia
 {
     /// <summary>

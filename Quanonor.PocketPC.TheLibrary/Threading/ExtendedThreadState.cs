@@ -1,7 +1,3 @@
-#region Using directives
-
-#endregion
-
 namespace Quanonor.PocketPC.TheLibrary.Threading
 {
     /// <summary>

@@ -1,9 +1,5 @@
 using System.Drawing;
 
-#region Using directives
-
-#endregion
-
 namespace Quanonor.PocketPC.TheLibrary.Windows.Forms
 {
     /// <summary>
