@@ -1,15 +1,9 @@
 using System;
-using Ky = Quanonor.PocketPC;
-using Kd = Quanonor.PocketPC.Drawing;
 using Kdg = Quanonor.PocketPC.Drawing.GraphicsUI;
-using Kw = Quanonor.PocketPC.Wireless;
 using Kwn = Quanonor.PocketPC.Wireless.Ndis80211;
 using Kwne = Quanonor.PocketPC.Wireless.Ndis80211.Estimation;
-using Kwg = Quanonor.PocketPC.Wireless.WifiGraph;
-using Kwgp = Quanonor.PocketPC.Wireless.WifiGraph.Plugins;
 using Kwgpd = Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Data;
 using Kwgpwl = Quanonor.PocketPC.Wireless.WifiGraph.Plugins.WirelessLan;
-using Kwgpwld = Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Data;
 
 namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Data
 {
@@ -139,7 +133,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Data
 
 		protected Kwne.EstimationMode EstimationMode
 		{
-			get { return _estimationMode != null ? _estimationMode : null; }
+			get { return _estimationMode; }
 		}
 
 		public Kdg.IDrawable[] GetDrawables()
