@@ -19,19 +19,19 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Visu
         /// many readings are shown.
         /// </summary>
         private static readonly int MaxHistoryCount = 622;
-        private static readonly SolidBrush PersistedDataSolidBrush = new SolidBrush(Color.FromArgb(255, Color.FromArgb(6710886)));
-        private static readonly SolidBrush PlaybackDataSolidBrush = new SolidBrush(Color.FromArgb(255, Color.FromArgb(16711680)));
-        private static readonly SolidBrush NewDataSolidBrush = new SolidBrush(Color.FromArgb(255, Color.FromArgb(65280)));
+        private static readonly SolidBrush PersistedDataSolidBrush = new SolidBrush(Color.FromArgb(255, Color.FromArgb(0x666666)));
+        private static readonly SolidBrush PlaybackDataSolidBrush = new SolidBrush(Color.FromArgb(255, Color.FromArgb(0xFF0000)));
+        private static readonly SolidBrush NewDataSolidBrush = new SolidBrush(Color.FromArgb(255, Color.FromArgb(0x00FF00)));
         private static readonly SolidBrush CyanSolidBrush = new SolidBrush(Color.Cyan);
-        private static readonly SolidBrush PersistedRelativeNegativeSolidBrush = new SolidBrush(Color.FromArgb(255, Color.FromArgb(10027008)));
-        private static readonly SolidBrush PersistedRelativePositiveSolidBrush = new SolidBrush(Color.FromArgb(255, Color.FromArgb(153)));
-        private static readonly SolidBrush PersistedRelativeZeroSolidBrush = new SolidBrush(Color.FromArgb(255, Color.FromArgb(10066329)));
-        private static readonly SolidBrush PlaybackRelativeNegativeSolidBrush = new SolidBrush(Color.FromArgb(255, Color.FromArgb(16724736)));
-        private static readonly SolidBrush PlaybackRelativePositiveSolidBrush = new SolidBrush(Color.FromArgb(255, Color.FromArgb(13311)));
-        private static readonly SolidBrush PlaybackRelativeZeroSolidBrush = new SolidBrush(Color.FromArgb(255, Color.FromArgb(16777215)));
-        private static readonly SolidBrush RealtimeRelativeNegativeSolidBrush = new SolidBrush(Color.FromArgb(255, Color.FromArgb(16724736)));
-        private static readonly SolidBrush RealtimeRelativePositiveSolidBrush = new SolidBrush(Color.FromArgb(255, Color.FromArgb(13311)));
-        private static readonly SolidBrush RealtimeRelativeZeroSolidBrush = new SolidBrush(Color.FromArgb(255, Color.FromArgb(16777215)));
+        private static readonly SolidBrush PersistedRelativeNegativeSolidBrush = new SolidBrush(Color.FromArgb(255, Color.FromArgb(0x990000)));
+        private static readonly SolidBrush PersistedRelativePositiveSolidBrush = new SolidBrush(Color.FromArgb(255, Color.FromArgb(0x000099)));
+        private static readonly SolidBrush PersistedRelativeZeroSolidBrush = new SolidBrush(Color.FromArgb(255, Color.FromArgb(0x999999)));
+        private static readonly SolidBrush PlaybackRelativeNegativeSolidBrush = new SolidBrush(Color.FromArgb(255, Color.FromArgb(0xFF3300)));
+        private static readonly SolidBrush PlaybackRelativePositiveSolidBrush = new SolidBrush(Color.FromArgb(255, Color.FromArgb(0x0033FF)));
+        private static readonly SolidBrush PlaybackRelativeZeroSolidBrush = new SolidBrush(Color.FromArgb(255, Color.FromArgb(0xFFFFFF)));
+        private static readonly SolidBrush RealtimeRelativeNegativeSolidBrush = new SolidBrush(Color.FromArgb(255, Color.FromArgb(0xFF3300)));
+        private static readonly SolidBrush RealtimeRelativePositiveSolidBrush = new SolidBrush(Color.FromArgb(255, Color.FromArgb(0x0033FF)));
+        private static readonly SolidBrush RealtimeRelativeZeroSolidBrush = new SolidBrush(Color.FromArgb(255, Color.FromArgb(0xFFFFFF)));
         private static readonly int PanelHeight = 15;
         /// <summary>
         /// Cyan is the colour key of both chart bitmaps, so cyan pixels are drawn as transparent
