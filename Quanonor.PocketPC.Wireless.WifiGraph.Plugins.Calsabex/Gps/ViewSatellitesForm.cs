@@ -432,31 +432,31 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.Gps
 
 		private void Feeder_DataReceived(object sender, EventArgs e)
 		{
-			DataReceivedEventArgs args = (DataReceivedEventArgs)(e);
+			DataReceivedEventArgs args = (DataReceivedEventArgs)e;
 
 			if (args.Value is ConnectedDataEntry)
 			{
-				this.ProcessConnectedDataEntry((ConnectedDataEntry)(args.Value));
+				this.ProcessConnectedDataEntry((ConnectedDataEntry)args.Value);
 				return;
 			}
 			else if (args.Value is DisconnectedDataEntry)
 			{
-				this.ProcessDisconnectedDataEntry((DisconnectedDataEntry)(args.Value));
+				this.ProcessDisconnectedDataEntry((DisconnectedDataEntry)args.Value);
 				return;
 			}
 			else if (args.Value is LocationDataEntry)
 			{
-				this.ProcessLocationDataEntry((LocationDataEntry)(args.Value));
+				this.ProcessLocationDataEntry((LocationDataEntry)args.Value);
 				return;
 			}
 			else if (args.Value is SatelliteInfoDataEntry)
 			{
-				this.ProcessSatelliteInfoDataEntry((SatelliteInfoDataEntry)(args.Value));
+				this.ProcessSatelliteInfoDataEntry((SatelliteInfoDataEntry)args.Value);
 				return;
 			}
 			else if (args.Value is TimeDataEntry)
 			{
-				this.ProcessTimeDataEntry((TimeDataEntry)(args.Value));
+				this.ProcessTimeDataEntry((TimeDataEntry)args.Value);
 				return;
 			}
 		}

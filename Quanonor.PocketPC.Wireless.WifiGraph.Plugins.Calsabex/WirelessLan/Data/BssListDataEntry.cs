@@ -87,11 +87,10 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Data
     {
       writer.WriteStartElement(String.Empty, "BssList", Namespace);
 
-      foreach (Plugins.WirelessLan.Bss bss in this.GetBsss())
+      // The cast to this plugin's Bss holds because _bsss is only ever filled with it.
+      foreach (Bss bss in this.GetBsss())
       {
-        // The cast holds because _bsss is only ever filled with this plugin's Bss.
-        Bss bss1 = (Bss)bss;
-        bss1.WriteXml(writer);
+        bss.WriteXml(writer);
       }
 
       writer.WriteEndElement();

@@ -67,7 +67,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Data
                             // Only the element text is parsed as milliseconds; the "unit"
                             // attribute is ignored. The invariant culture reads the file the same
                             // whatever the device's decimal separator.
-                            _dwellTime = TimeSpan.FromMilliseconds((float)Single.Parse(reader.ReadElementString("DwellTime"), CultureInfo.InvariantCulture));
+                            _dwellTime = TimeSpan.FromMilliseconds(Single.Parse(reader.ReadElementString("DwellTime"), CultureInfo.InvariantCulture));
                         }
                         else if (reader.Name.Equals("HopPattern"))
                         {

@@ -333,8 +333,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Visu
                   // the constructor's start offset.
                   _startIndex = 0;
                   // The current sample needs one loaded sample and the last sample two.
-                  _currentRssiData = (count > 0) ? _items[_count - 1] : (RssiData)null;
-                  _lastRssiData = (count > 1) ? _items[_count - 2] : (RssiData)null;
+                  _currentRssiData = (count > 0) ? _items[_count - 1] : null;
+                  _lastRssiData = (count > 1) ? _items[_count - 2] : null;
                 }
                 else
                 {
@@ -397,7 +397,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Visu
         writer.WriteElementString("IsAdHoc", BssInfo.IsAdHoc.ToString(CultureInfo.InvariantCulture));
         writer.WriteElementString("IsPrivacy", BssInfo.IsPrivacy.ToString(CultureInfo.InvariantCulture));
         // DsConfig is in kHz; dividing by 1,000,000 gives GHz, e.g. 2437000 becomes "2.437".
-        writer.WriteElementString("Band", ((float)BssInfo.Configuration.DsConfig / (float)1000000).ToString("F3", CultureInfo.InvariantCulture));
+        writer.WriteElementString("Band", ((float)BssInfo.Configuration.DsConfig / 1000000).ToString("F3", CultureInfo.InvariantCulture));
         writer.WriteEndElement();
         writer.WriteStartElement("Signals");
         writer.WriteAttributeString("type", "binhex");
@@ -416,8 +416,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Visu
               rssiData.Type = RssiData.RssiDataType.Persisted;
             }
             // write out the rest
-            byte[] Bytes = ms.ToArray();
-            writer.WriteBinHex(Bytes, 0, Bytes.Length);
+            byte[] bytes = ms.ToArray();
+            writer.WriteBinHex(bytes, 0, bytes.Length);
           }
         }
         writer.WriteEndElement();

@@ -383,21 +383,21 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Visu
       if (this.IsDisposed) return;
 
       // Layout the drawabbles
-      int _Y = Size.Height - BssidDrawable.Height + 2;
+      int y = Size.Height - BssidDrawable.Height + 2;
       // The dashed form is hidden whenever it is wider than the panel, showing the short form in
       // its place.
       this.UseShortBssid = BssidDrawable.Width > this.Width;
 
-      this.ShortBssidDrawable.Location = new Point(0, _Y);
+      this.ShortBssidDrawable.Location = new Point(0, y);
       this.ShortBssidDrawable.IsVisible = this.UseShortBssid;
 
-      this.BssidDrawable.Location = new Point(0, _Y);
+      this.BssidDrawable.Location = new Point(0, y);
       this.BssidDrawable.IsVisible = !this.UseShortBssid;
 
-      _Y -= SsidDrawable.Height;
-      this.SsidDrawable.Location = new Point(0, _Y);
+      y -= SsidDrawable.Height;
+      this.SsidDrawable.Location = new Point(0, y);
       // Ad-hoc marker sits 4 pixels to the right of the SSID on the same line.
-      this.AdHocDrawable.Location = new Point((int)Math.Ceiling((double)SsidDrawable.Width + 4), _Y);
+      this.AdHocDrawable.Location = new Point(SsidDrawable.Width + 4, y);
       // Places the lock icon one SSID line above the SSID text, with small margins, on the left
       // edge.
       this.LockDrawable.Location = new Point(1, Size.Height - BssidDrawable.Height - 2 - SsidDrawable.Height - 2 - LockDrawable.Height + 4);

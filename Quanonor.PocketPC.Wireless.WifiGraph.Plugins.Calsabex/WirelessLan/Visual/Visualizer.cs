@@ -315,7 +315,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Visu
 					if (!hideHint)
 					{
 						Cursor.Current = Cursors.WaitCursor;
-						Window.PlaySound(@"\Windows\Alarm3.wav", IntPtr.Zero, (Window.Sound)(Window.Sound.Filename | Window.Sound.Async | Window.Sound.NoWait));
+						Window.PlaySound(@"\Windows\Alarm3.wav", IntPtr.Zero, Window.Sound.Filename | Window.Sound.Async | Window.Sound.NoWait);
 						hideHint = true;
 					}
 
@@ -352,47 +352,47 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Visu
 			{
 				// Counted after inactive removal. 1→1x1, 2→1x2, 3→1x3, 4→2x2, 5–6→2x3, 7–9→3x3,
 				// 10–12→3x4, more→4x4, so at most 16 cells show.
-				int num = GetActiveBssDrawables().Length; 
+				int count = GetActiveBssDrawables().Length; 
 				int cols, rows;
 
-				if (2 >= num && num > 1)
+				if (2 >= count && count > 1)
 				{// 2 APs
 					cols = 1;
 					rows = 2;
 				}
 				else
-				if (3 >= num && num > 2 )
+				if (3 >= count && count > 2 )
 				{					
 					cols = 1;
 					rows = 3;
 				}
 				else
-				if (4 >= num && num > 3 )
+				if (4 >= count && count > 3 )
 				{					
 					cols = 2;
 					rows = 2;
 				}
 				else
-				if (6 >= num && num > 4 )
+				if (6 >= count && count > 4 )
 				{
 
 					cols = 2;
 					rows = 3;
 				}
 				else
-				if (9 >= num && num > 6 )
+				if (9 >= count && count > 6 )
 				{
 					cols = 3;
 					rows = 3;
 				}
 				else
-				if (12 >= num && num > 9 )
+				if (12 >= count && count > 9 )
 				{					
 					cols = 3;
 					rows = 4;
 				}
 				else
-					if (num <= 1)
+					if (count <= 1)
 					{
 						cols = 1;
 						rows = 1;
@@ -439,7 +439,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Visu
 			{
 				if (drawable is BssDrawable)
 				{
-					ar.Add((BssDrawable)drawable);
+					ar.Add(drawable);
 				}
 			}
 			return (BssDrawable[])ar.ToArray(typeof(BssDrawable));
