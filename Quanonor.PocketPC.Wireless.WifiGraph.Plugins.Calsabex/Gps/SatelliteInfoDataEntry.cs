@@ -102,15 +102,15 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.Gps
         {
             if (obj is SatelliteInfoDataEntry)
             {
-                SatelliteInfoDataEntry tuple = (SatelliteInfoDataEntry)obj;
+                SatelliteInfoDataEntry entry = (SatelliteInfoDataEntry)obj;
 
                 // Order matters: the same satellites listed in a different order are not equal,
                 // while the XOR hash ignores order.
-                if (_satelliteInfos.Length == tuple._satelliteInfos.Length)
+                if (_satelliteInfos.Length == entry._satelliteInfos.Length)
                 {
                     for (int i = 0; i < _satelliteInfos.Length; i++)
                     {
-                        if (!_satelliteInfos[i].Equals(tuple._satelliteInfos[i]))
+                        if (!_satelliteInfos[i].Equals(entry._satelliteInfos[i]))
                         {
                             return false;
                         }

@@ -211,7 +211,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Visu
 			}
 
 			long address;
-			const int arrayLength = 11;
+			const int entryLength = 11;
 			int index;		
 		
 			//Convert first 3 bytes of input to 24-bit address
@@ -233,7 +233,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Calsabex.WirelessLan.Visu
 			{
 				// The entry at index i starts at 8 + 11*i, and its offset follows the 3-byte
 				// prefix: index 2 seeks to 8 + 22 + 3 = 33.
-				Stream.Seek(8 /*length of index block*/+ (arrayLength * index)/*entries */ + 3 /*prefix*/, 
+				Stream.Seek(8 /*length of index block*/+ (entryLength * index)/*entries */ + 3 /*prefix*/, 
 					SeekOrigin.Begin);
 
 				address = Reader.ReadInt64();
