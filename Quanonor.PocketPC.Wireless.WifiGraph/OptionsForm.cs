@@ -140,7 +140,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
             );
             // The About tab has no designer controls; the credit area is attached here so it sits
             // under the header text painted in aboutTabPage_Paint.
-            _creditViewportControl.Parent = (Control)aboutTabPage;
+            _creditViewportControl.Parent = aboutTabPage;
         }
 
         private void InitializeTabControlInitializer()
@@ -958,7 +958,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
             {
                 MessageBox.Show
                 (
-                    string.Format("TCP server is not started"),
+                    "TCP server is not started",
                     "Error",
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Exclamation,
@@ -1023,7 +1023,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
             {
                 MessageBox.Show
                 (
-                    string.Format("TCP server is not started"),
+                    "TCP server is not started",
                     "Error",
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Exclamation,
@@ -1072,7 +1072,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
             }
             // The control's range is 0 to 65535, so the cast to int always fits; nothing is stored
             // while there is no aggregator.
-            if ((decimal)Settings.Default.PluginsSettings.TcpSettings.PortNumber != tcpPortNumberNumericUpDown.Value)
+            if (Settings.Default.PluginsSettings.TcpSettings.PortNumber != tcpPortNumberNumericUpDown.Value)
             {
                 Settings.Default.PluginsSettings.TcpSettings.PortNumber = (int)tcpPortNumberNumericUpDown.Value;
             }
@@ -1318,7 +1318,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
             // The port and auto-start controls are filled before the refresh calls, which then
             // enable or disable them for the server state.
             tcpAutoStartCheckBox.Checked = Settings.Default.PluginsSettings.TcpSettings.AutoStart;
-            tcpPortNumberNumericUpDown.Value = (decimal)Settings.Default.PluginsSettings.TcpSettings.PortNumber;
+            tcpPortNumberNumericUpDown.Value = Settings.Default.PluginsSettings.TcpSettings.PortNumber;
             RefreshActiveClientListBox();
             RefreshFeederTreeView();
             RefreshTcpServerWidgets();

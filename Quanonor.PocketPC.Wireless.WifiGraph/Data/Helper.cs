@@ -88,13 +88,10 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Data
 			// no dashes, e.g. 0xAB 0x01 becomes "ab01".
 			byte[] publicKeyToken = assemblyName.GetPublicKeyToken();
 
-			string qualifiedName =
-				string.Format("{0}, {1}, PublicKeyToken={2}",
+			return string.Format("{0}, {1}, PublicKeyToken={2}",
 					type.FullName,
 					assemblyName.Name,
 					publicKeyToken == null ? "null" : BitConverter.ToString(publicKeyToken).Replace("-", string.Empty).ToLower());
-
-			return qualifiedName;
 		}
 	}
 }

@@ -47,18 +47,18 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Visual
 		#endregion Public properties
 
 		#region Event handling
-		public new event EventHandler LayoutChanged;
+		public event EventHandler LayoutChanged;
 
 		protected override void OnInsertComplete(int index, object value)
 		{
-			((IDrawable)value).BoundsChanged += new BoundsChangedEventHandler(BaseManager_BoundsChanged);
+			((IDrawable)value).BoundsChanged += new BoundsChangedEventHandler(Child_BoundsChanged);
 			Layout();
 			base.OnInsertComplete(index, value);
 		}
 
 		protected override void OnRemoveComplete(int index, object value)
 		{
-			((IDrawable)value).BoundsChanged -= new BoundsChangedEventHandler(BaseManager_BoundsChanged);
+			((IDrawable)value).BoundsChanged -= new BoundsChangedEventHandler(Child_BoundsChanged);
 			Layout();
 			base.OnRemoveComplete(index, value);
 		}
@@ -69,8 +69,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Visual
 		/// </summary>
 		protected override void OnSetComplete(int index, object oldValue, object newValue)
 		{
-			((IDrawable)newValue).BoundsChanged += new BoundsChangedEventHandler(BaseManager_BoundsChanged);
-			((IDrawable)oldValue).BoundsChanged -= new BoundsChangedEventHandler(BaseManager_BoundsChanged);
+			((IDrawable)newValue).BoundsChanged += new BoundsChangedEventHandler(Child_BoundsChanged);
+			((IDrawable)oldValue).BoundsChanged -= new BoundsChangedEventHandler(Child_BoundsChanged);
 			Layout();
 			base.OnSetComplete(index, oldValue, newValue);
 		}
@@ -140,7 +140,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Visual
 		#endregion Public methods
 
 		#region Event handling
-		private void BaseManager_BoundsChanged(object sender, BoundsChangedEventArgs e)
+		private void Child_BoundsChanged(object sender, BoundsChangedEventArgs e)
 		{
 			// Only size changes relay out. Layout itself moves children, and reacting to those
 			// moves would recurse.
