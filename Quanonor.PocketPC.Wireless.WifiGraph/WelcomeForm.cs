@@ -118,7 +118,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
 		}
 		#endregion
 
-		#region WelcomeWelcomeForm_Resize
+		#region WelcomeForm_Resize
 		private void WelcomeForm_Resize(object sender, EventArgs args)
 		{
 			LayoutComponent();
@@ -131,27 +131,27 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
 			// Orientations without a case here leave the controls where they were.
 			switch (OrientationAware.GetOrientation())
 			{
-				case (ScreenOrientation.QvgaPortrait):
+				case ScreenOrientation.QvgaPortrait:
 					LayoutComponentForQvgaPortrait();
 					break;
 
-				case (ScreenOrientation.QvgaLandscape):
+				case ScreenOrientation.QvgaLandscape:
 					LayoutComponentForQvgaLandscape();
 					break;
 
-				case (ScreenOrientation.QvgaSquare):
+				case ScreenOrientation.QvgaSquare:
 					LayoutComponentForQvgaSquare();
 					break;
 
-				case (ScreenOrientation.VgaPortrait):
+				case ScreenOrientation.VgaPortrait:
 					LayoutComponentForVgaPortrait();
 					break;
 
-				case (ScreenOrientation.VgaLandscape):
+				case ScreenOrientation.VgaLandscape:
 					LayoutComponentForVgaLandscape();
 					break;
 
-				case (ScreenOrientation.VgaSquare):
+				case ScreenOrientation.VgaSquare:
 					LayoutComponentForVgaSquare();
 					break;
 			}

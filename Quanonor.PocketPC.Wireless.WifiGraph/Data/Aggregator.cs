@@ -624,10 +624,10 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Data
                     item = new FeederMenuItem(this, feederType);
                     // Starting hooks the feeder before it runs, so its Started event reaches
                     // Feeder_Started and the feeder is listed.
-                    item.Starting += _feederMenuItem_Starting;
-                    item.Started += _feederMenuItem_Started;
-                    item.Stopping += _feederMenuItem_Stopping;
-                    item.Stopped += _feederMenuItem_Stopped;
+                    item.Starting += FeederMenuItem_Starting;
+                    item.Started += FeederMenuItem_Started;
+                    item.Stopping += FeederMenuItem_Stopping;
+                    item.Stopped += FeederMenuItem_Stopped;
                     feederMenuItems.Add(item);
                 }
 
@@ -681,20 +681,20 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Data
         private EventHandler _feederStarted;
         private EventHandler _feederStopped;
 
-        private void _feederMenuItem_Starting(object sender, EventArgs e)
+        private void FeederMenuItem_Starting(object sender, EventArgs e)
         {
             this.HookFeeder(((FeederMenuItem)sender).Feeder);
         }
 
-        private void _feederMenuItem_Started(object sender, EventArgs e)
+        private void FeederMenuItem_Started(object sender, EventArgs e)
         {
         }
 
-        private void _feederMenuItem_Stopping(object sender, EventArgs e)
+        private void FeederMenuItem_Stopping(object sender, EventArgs e)
         {
         }
 
-        private void _feederMenuItem_Stopped(object sender, EventArgs e)
+        private void FeederMenuItem_Stopped(object sender, EventArgs e)
         {
         }
     }

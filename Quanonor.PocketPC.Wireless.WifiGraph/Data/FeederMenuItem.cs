@@ -421,11 +421,11 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Data
 		{
 			set
 			{
-				foreach (MenuItem newMenuItem in this.MenuItems)
+				foreach (MenuItem childMenuItem in this.MenuItems)
 				{
-					if (newMenuItem is ActionMenuItem)
+					if (childMenuItem is ActionMenuItem)
 					{
-						ActionMenuItem menuItem = (ActionMenuItem)newMenuItem;
+						ActionMenuItem menuItem = (ActionMenuItem)childMenuItem;
 
 						// Static actions are left enabled at all times because they need no feeder
 						// instance.
@@ -434,14 +434,14 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Data
 							menuItem.Enabled = value;
 						}
 					}
-					else if (newMenuItem is SwitchMenuItem)
+					else if (childMenuItem is SwitchMenuItem)
 					{
-						newMenuItem.Enabled = value;
+						childMenuItem.Enabled = value;
 						// The check mark shows the running feeder's value, and none once stopped.
 						if (value)
-							((SwitchMenuItem)newMenuItem).RefreshValue();
+							((SwitchMenuItem)childMenuItem).RefreshValue();
 						else
-							newMenuItem.Checked = false;
+							childMenuItem.Checked = false;
 					}
 				}
 			}

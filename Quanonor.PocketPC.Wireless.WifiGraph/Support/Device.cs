@@ -68,8 +68,8 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Support
 		{
 			if (obj is Device)
 			{
-				Device f = (Device)obj;
-				return this.Name.CompareTo(f.Name);
+				Device that = (Device)obj;
+				return this.Name.CompareTo(that.Name);
 			}
 
 			return -1;

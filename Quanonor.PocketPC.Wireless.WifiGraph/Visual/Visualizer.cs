@@ -174,7 +174,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Visual
 		}
 		#endregion
 
-		#region 
+		#region Custom components
 		private void InitializeCustomComponent()
 		{
 			_noPluginsMessage = new NoPluginsMessageDrawable();
@@ -408,7 +408,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Visual
 		}
 		#endregion
 
-		#region 
+		#region Layout
 		public void Layout()
 		{
 			foreach (IVisualizer visualizer in GetVisualizers())
