@@ -46,27 +46,27 @@ namespace Quanonor.PocketPC.Gps.Nmea
 
         protected override void ThreadStart()
         {
-            byte[] buffer, new_byte;
-            int read_length, offset;
-            DateTime begin_time;
+            byte[] buffer, newBytes;
+            int readLength, offset;
+            DateTime beginTime;
 
             try
             {
-                begin_time = DateTime.Now;
+                beginTime = DateTime.Now;
                 // Room for four read chunks. Only the newest three chunks are kept, so a "\r\n$GP"
                 // split across two reads can still be matched.
                 buffer = new byte[Settings.Default.BufferSize * 4];
                 offset = 0;
 
-                while ((DateTime.Now - begin_time) < maxScanTime)
+                while ((DateTime.Now - beginTime) < maxScanTime)
                 {
                     if (IsInterrupted)
                         break;
 
-                    new_byte = new byte[Settings.Default.BufferSize];
+                    newBytes = new byte[Settings.Default.BufferSize];
                     try
                     {
-                        read_length = stream.Read(new_byte, 0, new_byte.Length);
+                        readLength = stream.Read(newBytes, 0, newBytes.Length);
                     }
                     catch (Win32Exception)
                     {
@@ -74,21 +74,21 @@ namespace Quanonor.PocketPC.Gps.Nmea
                         return;
                     }
                     // With BufferSize 1024 and offset 3100, bytes 28..3099 move to the front and
-                    // the new read goes after them. The offset becomes 3072 + read_length, which
+                    // the new read goes after them. The offset becomes 3072 + readLength, which
                     // stays at or below 4096. The else branch starts from at most 3072, so it also
                     // fits.
                     if (offset > (Settings.Default.BufferSize * 3))
                     {
-                        byte[] newbuffer = new byte[buffer.Length];
-                        Array.Copy(buffer, offset - (Settings.Default.BufferSize * 3), newbuffer, 0, (Settings.Default.BufferSize * 3));
-                        Array.Copy(new_byte, 0, newbuffer, (Settings.Default.BufferSize * 3), read_length);
-                        offset = (Settings.Default.BufferSize * 3) + read_length;
-                        buffer = newbuffer;
+                        byte[] newBuffer = new byte[buffer.Length];
+                        Array.Copy(buffer, offset - (Settings.Default.BufferSize * 3), newBuffer, 0, (Settings.Default.BufferSize * 3));
+                        Array.Copy(newBytes, 0, newBuffer, (Settings.Default.BufferSize * 3), readLength);
+                        offset = (Settings.Default.BufferSize * 3) + readLength;
+                        buffer = newBuffer;
                     }
                     else
                     {
-                        Array.Copy(new_byte, 0, buffer, offset, read_length);
-                        offset += read_length;
+                        Array.Copy(newBytes, 0, buffer, offset, readLength);
+                        offset += readLength;
                     }
                     // Needing the CR/LF before "$GP" means a sentence boundary was seen, not just
                     // stray bytes. The whole window is decoded again after every read.
@@ -165,13 +165,13 @@ namespace Quanonor.PocketPC.Gps.Nmea
                 GpsScanner scanner;
 
                 _activeScanners = new System.Collections.ArrayList();
-                foreach (string com_port in ComPortStream.GetAvailableComPorts())
+                foreach (string comPort in ComPortStream.GetAvailableComPorts())
                 {
                     try
                     {
                         // Opened at 4800 baud. A port that fails to open is skipped and gets no
                         // scanner.
-                        stream = new ComPortStream(com_port, 4800);
+                        stream = new ComPortStream(comPort, 4800);
                     }
                     catch (Win32Exception)
                     {
