@@ -331,11 +331,14 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
 			{
 				DisclaimerForm disclaimerForm = new DisclaimerForm();
 				DialogResult res = disclaimerForm.ShowDialog();
-				// On No, the exit is only queued, to run once the window is up; the dialog is still
-				// disposed and the welcome check still runs.
-				if (DialogResult.No == res)
-					BeginInvoke(new MethodInvoker(Application.Exit));
 				disclaimerForm.Dispose();
+				// On No, the exit is only queued, to run in the program's own loop once the window
+				// is up; the welcome check is skipped, as another dialog's loop would take the exit.
+				if (DialogResult.No == res)
+				{
+					BeginInvoke(new MethodInvoker(Application.Exit));
+					return;
+				}
 			}
 
 			if (Settings.Default.ShowWelcomeScreen)

@@ -184,23 +184,18 @@ namespace WifiGraph.Tests
             }
             Assert.Empty(unseen);
 
-            // Disagreeing ends the program, whose thread it quits; the disclaimer comes again at
-            // the next start.
+            // Disagreeing on a first start ends the program, whose thread it quits; the disclaimer
+            // comes again at the next start.
             ProgramSettings.Default.ShowDisclaimer = true;
-            bool visible = true;
+            ProgramSettings.Default.ShowWelcomeScreen = true;
             System.Threading.Thread program = new System.Threading.Thread(() =>
             {
-                using (new Dialogs(form => Dialogs.Field<Button>(form, "disagreeButton").PerformClick()))
-                using (MainForm form = new MainForm())
-                {
-                    form.Show();
-                    Application.DoEvents();
-                    visible = form.Visible;
-                }
+                using (new Dialogs(form => Dialogs.Field<Button>(form, form is DisclaimerForm ? "disagreeButton" : "okButton").PerformClick()))
+                    EntryPoint.Main(new string[0]);
             });
+            program.IsBackground = true;
             program.Start();
-            program.Join();
-            Assert.False(visible);
+            Assert.True(program.Join(10000));
             Assert.True(ProgramSettings.Default.ShowDisclaimer);
         }
 
