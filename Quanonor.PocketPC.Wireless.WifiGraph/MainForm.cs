@@ -306,6 +306,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph
 		private void SetupAggregator()
 		{
 			_aggregator = new Quanonor.PocketPC.Wireless.WifiGraph.Data.Aggregator();
+			_aggregator.SyncControl = this;
 			SetupPluginsMenuItem();
 		}
 

@@ -147,7 +147,8 @@ namespace WifiGraph.Tests
                     Assert.Equal(RssiData.RssiDataType.Playback, cells()[1].ChartHistory.CurrentRssiData.Type);
                     Assert.Equal(-70, cells()[1].ChartHistory.CurrentRssiData.Value);
 
-                    dialogs.WaitFor("\"Newer.wfg\" is finished");
+                    // The box is shown on the program's main thread, not on the playback thread.
+                    Assert.Same(Thread.CurrentThread, dialogs.ShownOn[dialogs.WaitFor("\"Newer.wfg\" is finished")]);
                     ProgramTests.Pump(() => cells().Length == 0);
                     Assert.Empty(cells());
                     Assert.False(main.Aggregator.IsPlayback);
@@ -181,8 +182,10 @@ namespace WifiGraph.Tests
                     dialogs.WaitFor("\"Long.wfg\" is finished", 3000);
                     Assert.False(main.Aggregator.IsPlayback);
 
+                    // The corrupted log is reported, and answered, before the playback ends.
                     main.Aggregator.Playback(bad);
-                    dialogs.WaitFor("Log file is corrupted");
+                    dialogs.WaitFor("\"Bad.wfg\" is finished");
+                    Assert.Equal(new[] { "Error: Log file is corrupted", "Playback: \"Bad.wfg\" is finished" }, dialogs.Messages.Skip(1));
                 }
             }
             finally

@@ -63,6 +63,8 @@ namespace WifiGraph.Tests
     public sealed class Dialogs : IDisposable
     {
         public readonly List<string> Seen = new List<string>();
+        /// <summary>The thread each message box, "caption: text", was shown on.</summary>
+        public readonly Dictionary<string, System.Threading.Thread> ShownOn = new Dictionary<string, System.Threading.Thread>();
         public DialogResult Answer = DialogResult.OK;
         public Action<Form> OnForm;
 
@@ -117,7 +119,10 @@ namespace WifiGraph.Tests
             FieldInfo text = box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
             FieldInfo buttons = box.GetType().GetField("buttons", BindingFlags.NonPublic | BindingFlags.Instance);
             lock (Seen)
+            {
                 Seen.Add(box.Text + ": " + text.GetValue(box));
+                ShownOn[Seen.Last()] = System.Threading.Thread.CurrentThread;
+            }
             Button[] choices = ((Button[]) buttons.GetValue(box)).Where(b => b != null).ToArray();
             (choices.FirstOrDefault(b => b.DialogResult == Answer) ?? choices[0]).PerformClick();
         }

@@ -9,6 +9,7 @@ using System.Xml;
 
 using Quanonor.PocketPC.TheLibrary;
 using Quanonor.PocketPC.TheLibrary.Multimedia;
+using Quanonor.PocketPC.TheLibrary.Windows.Forms;
 using Quanonor.PocketPC.Wireless.WifiGraph.Data.Tcp;
 using Quanonor.PocketPC.Wireless.WifiGraph.Plugins.Data;
 
@@ -297,6 +298,21 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Data
             }
         }
 
+        /// <summary>
+        /// Gets or sets the control on whose thread the playback's message boxes are shown.
+        /// </summary>
+        public Control SyncControl
+        {
+            get
+            {
+                return _syncControl;
+            }
+            set
+            {
+                _syncControl = value;
+            }
+        }
+
         public Server TcpServer
         {
             get
@@ -569,7 +585,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Data
             // Closes any open log so replayed readings are not written into it.
             this.LoggingEnabled = false;
 
-            LogFeeder playbackFeeder = new LogFeeder(fileName);
+            LogFeeder playbackFeeder = new LogFeeder(fileName, this.SyncControl);
             playbackFeeder.Started += new EventHandler(this.PlaybackFeeder_Started);
             playbackFeeder.Stopped += new EventHandler(this.PlaybackFeeder_Stopped);
             playbackFeeder.DataReceived += new DataReceivedEventHandler(this.Feeder_DataReceived);
@@ -600,12 +616,18 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Data
             this.ActiveFeeders.Remove(sender);
             OnFeederStopped((IFeeder)sender, e);
 
-            // No message box once the aggregator is disposed.
+            // No message box once the aggregator is disposed. The box is shown on the thread of
+            // SyncControl, the main window, as no other thread may run a window loop.
             if (!this.IsDisposed)
             {
-                FileInfo fi = new FileInfo(((LogFeeder)sender).FileName);
-                MessageBox.Show(string.Format("\"{0}\" is finished", fi.Name), "Playback", MessageBoxButtons.OK, MessageBoxIcon.None, MessageBoxDefaultButton.Button1);
+                EventDispatcher.Invoke(this.SyncControl, new EventHandler(ShowPlaybackFinished), sender, e);
             }
+        }
+
+        private void ShowPlaybackFinished(object sender, EventArgs e)
+        {
+            FileInfo fi = new FileInfo(((LogFeeder)sender).FileName);
+            MessageBox.Show(string.Format("\"{0}\" is finished", fi.Name), "Playback", MessageBoxButtons.OK, MessageBoxIcon.None, MessageBoxDefaultButton.Button1);
         }
 
         public MenuItem[] GetFeederMenuItems()
@@ -675,6 +697,7 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Data
         private LogRecorder _recorder;
         private ArrayList _registeredFeederTypes;
         private StopWatch _stopWatch;
+        private Control _syncControl;
         private Server _tcpServer;
 
         private DataReceivedEventHandler _dataReceived;

@@ -19,13 +19,20 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Data
 		private string _fileName;
 
 		/// <summary>
+		/// The control on whose thread the message boxes are shown.
+		/// </summary>
+		private Control _syncControl;
+
+		/// <summary>
 		/// Initializes the log feeder.
 		/// </summary>
 		/// <param name="fileName">The path of the file containing a log.</param>
-		public LogFeeder(string fileName)
+		/// <param name="syncControl">The control on whose thread the message boxes are shown.</param>
+		public LogFeeder(string fileName, Control syncControl)
 			: base("Log Feeder")
 		{
 			_fileName = fileName;
+			_syncControl = syncControl;
 		}
 
 		/// <summary>
@@ -147,14 +154,20 @@ namespace Quanonor.PocketPC.Wireless.WifiGraph.Data
 				catch
 				{
 					// Any failure while reading, including a bad time value or unknown entry, is
-					// reported as a corrupted log.
-					MessageBox.Show("Log file is corrupted", "Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
+					// reported as a corrupted log, on the control's thread; playback waits for the
+					// answer.
+					_syncControl.Invoke(new MethodInvoker(ShowCorrupted));
 				}
 				finally
 				{
 					reader.Close();
 				}
 			}
+		}
+
+		private void ShowCorrupted()
+		{
+			MessageBox.Show("Log file is corrupted", "Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
 		}
 
 		#region IFeeder Members
